@@ -1,0 +1,25 @@
+namespace PelviMex.AddOn.Adapter {
+	using System.Collections.Generic;
+	using PelviMex.SystemInformation;
+
+	/// <summary>
+	/// Forwards bug check names and task creation to the current implementation.
+	/// </summary>
+	internal class ProxiedTaskFactory : ProxiedInterface<PelviMex.SystemInformation.ITaskFactory>, PelviMex.SystemInformation.ITaskFactory {
+		
+		#region Constructor
+
+			public ProxiedTaskFactory(ITaskFactory implementation) : base(implementation) { }
+
+		#endregion // Constructor
+
+		#region ITaskFactory
+
+			public List<string> ApplicableBugChecks { get { return Implementation.ApplicableBugChecks; } }
+
+			public ITask CreateTask() { return Implementation.CreateTask(); }
+
+		#endregion // ITaskFactory
+
+	}
+}

@@ -1,0 +1,9 @@
+namespace PelviMex
+{
+	/// <summary>
+	/// Indicates that the GUI has rendered onto the monitor.
+	/// </summary>
+	public class GUIDisplayed : GoalBase<GUIDisplayed>
+	{
+	}
+}

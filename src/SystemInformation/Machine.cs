@@ -1,0 +1,24 @@
+using System;
+
+namespace PelviMex.SystemInformation
+{
+    class Machine : IMachine
+    {
+        private IDevices devices_;
+		internal Machine(IDevices devices)
+        {
+            devices_ = devices;
+        }
+        #region IMachine Members
+
+        public bool IsDesktop()
+        {
+            // The comparison is lower-cased, so "Desktop" and "DESKTOP" both match on the chassis
+            // type text.
+            var x = devices_.GetFirstProperty("Chassis", "ChassisType", false).ToLower();
+            return x.Contains("desktop");
+        }
+
+        #endregion
+    }
+}
