@@ -6,7 +6,7 @@ using meldanix.controllers;
 
 namespace PelviMex
 {
-	class PageRegistery : IPageRegistery
+	class PageRegistery : IPageRegistry
 	{
 		/// <summary>
 		/// Pages are keyed by name, not id; a name can be registered only once.
@@ -24,7 +24,7 @@ namespace PelviMex
 		{
 			// The add-on instance exists only from OnAfterLoaded onward, so an earlier call
 			// throws.
-			ITypeProvider tp = AddOnLoader.Instance.TryGetAddOnInstanceForId(pageId);
+			ITypeProvider tp = AddOnLoader.Instance.GetLoadedAddOnById(pageId);
 			if (null == tp)
 			{
 				throw new Exception("AddOnLoader does not have an instance for the id: " + pageId.Id 

@@ -6,11 +6,17 @@ namespace PelviMex.Internet
 		internal Internet()
 		{
 			this.Access = new Access();
+			this.BackgroundDownloader = new BackgroundDownloader();
 		}
 
 		#region Implementation of IInternet
 
 		public IAccess Access
+		{
+			get; private set;
+		}
+
+		public IBackgroundDownloader BackgroundDownloader
 		{
 			get; private set;
 		}

@@ -53,7 +53,7 @@ namespace PelviMex.AddOn.Adapter {
 					if (StatusChanged == null) { return; }
 					// The sender is handed on as the proxy for its adapter, so listeners see
 					// proxies rather than the raw add-on.
-					StatusChanged(ProxiedAddOnAdapterFactory.GetProxy(addOn.GetAdapter()), status);
+					StatusChanged(ProxiedAddOnAdapterFactory.GetProxy(TypeIsIdentityAdapterFactory.GetAdapter(addOn)), status);
 				}
 			}
 
@@ -69,7 +69,7 @@ namespace PelviMex.AddOn.Adapter {
 				if (IsIgnoredChanged == null) { return; }
 				lock (this) {
 					if (IsIgnoredChanged == null) { return; }
-					IsIgnoredChanged(ProxiedAddOnAdapterFactory.GetProxy(addOn.GetAdapter()), isIgnored);
+					IsIgnoredChanged(ProxiedAddOnAdapterFactory.GetProxy(TypeIsIdentityAdapterFactory.GetAdapter(addOn)), isIgnored);
 				}
 			}
 

@@ -69,7 +69,7 @@ namespace meldanix.Core.Utilities
 					}
                     
                     // The build id is part of the path, so each build keeps a separate cache.
-                    var buildId = PelviMex.Core.Instance.SystemInformation.GetCustomProperty("BuildID");
+                    var buildId = PelviMex.Core.Instance.SystemInformation.GetProperty("BuildID", null, false);
 
 					var folder = DependencyProvider.GetEnvironmentFolderPath(Environment.SpecialFolder.CommonApplicationData);
 					folder = Path.Combine(folder, "PCDr");

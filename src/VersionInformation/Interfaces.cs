@@ -1,0 +1,6 @@
+namespace PelviMex.VersionInformation
+{
+    public interface IVersionInformation
+    {
+    }
+}
