@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using Xunit;
 
@@ -38,6 +39,19 @@ namespace PelviMex.Tests
 			Assert.True(Field<bool>(addOn, "CreatedAfterApplicationInitialized"));
 			Assert.Same(fixture.Core, Field<AddOn.IHost>(addOn, "Host").Core);
 			Assert.True(Field<bool>(addOn, "AfterLoaded"));
+		}
+
+		[Fact]
+		public void TheProgramPrintsItsStepsLoadsItsAddOnsAndEndsWithItsInput()
+		{
+			using (var run = new ProgramRun(new Dictionary<string, string>(), new[] {"StartAddOn.dll"}))
+			{
+				Assert.True(run.WaitFor("host: add-on loaded: StartAddOn.StartAddOn"), run.Output);
+				var output = run.End();
+
+				Assert.Contains("host: GUI displayed", output);
+				Assert.EndsWith("host: exited", output.TrimEnd());
+			}
 		}
 	}
 }
