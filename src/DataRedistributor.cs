@@ -25,7 +25,7 @@ namespace PelviMex
                 CollateData();
             };
 
-            // A false return means nothing was subscribed, so the handler is not run here.
+            // A false return means the goal is not complete and the handler was subscribed.
             if (!ApplicationExitInitiated.Instance.IfNotCompleteSubscribe(handler))
             {
                 return;

@@ -1051,7 +1051,7 @@ namespace PelviMex.Loader
 
             try {
                 var kvp = addOnInfoById.First( addon => addon.Key.Contains( className ) );
-                return kvp.Key == null ? null : kvp.Value.Proxy.ProvideType<IProcessUniqueIdentification>();
+                return kvp.Key == null ? null : kvp.Value.InstanceExternal.ProvideType<IProcessUniqueIdentification>();
             } catch( Exception e ) {
                 Log.Debug( string.Format( "Error getting IProcessUniqueIdentification from string.\n{0}", e ) );
                 return null;

@@ -146,7 +146,8 @@ namespace PelviMex.Loader
         private void WatchSoftwareTweaksDirectory()
         {
             watcher = new FileSystemWatcher();
-            watcher.Path = _directory;
+            // Mono watches only a path with its own separators (MONO_IOMAP does not reach the watcher).
+            watcher.Path = _directory.Replace('\\', Path.DirectorySeparatorChar);
             watcher.NotifyFilter = NotifyFilters.LastWrite;
             watcher.Filter = "*.*";
             watcher.Changed += (sender, args) =>

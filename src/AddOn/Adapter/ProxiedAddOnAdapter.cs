@@ -58,6 +58,8 @@ namespace PelviMex.AddOn.Adapter
                 typeof(IDeletable),                          typeof(ProxiedIDeletable));
             AddAdapter<IViewElement>(
                 typeof(IViewElement),                        typeof(ProxiedIViewElement));
+            AddAdapter<IViewPage>(
+                typeof(IViewPage),                           typeof(ProxiedIViewPage));
             AddAdapter<Actions.IUrlProxy>(
                 typeof(Actions.IUrlProxy),                   typeof(ProxiedIUrlProxy));
             AddAdapter<INewInfo>(

@@ -4,7 +4,7 @@ namespace PelviMex.AddOn.Adapter
 {
     internal class ProxiedIIgnoreable : ProxiedInterface<IIgnoreable>, IIgnoreable, IProxy
     {
-        public ProxiedIIgnoreable(IIgnoreable implementation) : base(implementation) { }
+        public ProxiedIIgnoreable(IIgnoreable implementation) : base(implementation) { SubscribeIsIgnoredChanged(implementation); }
 
         private void RemoveSubscribeIsIgnoredChanged(IIgnoreable implementation)
         {

@@ -1,0 +1,48 @@
+using PelviMex;
+using PelviMex.AddOn;
+
+namespace LoaderSwap
+{
+	/// <summary>
+	/// Built twice (LoaderSwap1.dll, LoaderSwap2.dll with V2) for loading later from TestAddOns/:
+	/// Swapped's version rises, Kept's falls, Fixed's rises but it is not proxied.
+	/// </summary>
+	public abstract class Base : ISingleton, ITypeIsIdentity, ILabeled
+	{
+		public bool Disposed;
+
+		public string Label
+		{
+			get { return GetType().Assembly.GetName().Name; }
+		}
+
+		public bool SetHost(IHost host)
+		{
+			return true;
+		}
+
+		public bool ObservationMode
+		{
+			get { return false; }
+		}
+
+		public void OnAfterLoaded()
+		{
+		}
+
+		public void Dispose()
+		{
+			Disposed = true;
+		}
+	}
+
+#if V2
+	[Singleton, SingletonVersion("2")] public class Swapped : Base {}
+	[Singleton, SingletonVersion("1")] public class Kept : Base {}
+	[Singleton, SingletonVersion("2"), ProxyRequirements(false)] public class Fixed : Base {}
+#else
+	[Singleton, SingletonVersion("1")] public class Swapped : Base {}
+	[Singleton, SingletonVersion("2")] public class Kept : Base {}
+	[Singleton, SingletonVersion("1"), ProxyRequirements(false)] public class Fixed : Base {}
+#endif
+}

@@ -1,0 +1,53 @@
+using PelviMex;
+using PelviMex.AddOn;
+
+namespace ServiceAddOn
+{
+	/// <summary>
+	/// An add-on that keeps its own ignored state (IIgnoreable).
+	/// </summary>
+	[Singleton]
+	[Dependencies(typeof(ApplicationInitialized))]
+	public class ServiceIgnoreableAddOn : ServicePlainAddOn, IIgnoreable
+	{
+		bool ignored;
+
+		public bool IsIgnored
+		{
+			get { return ignored; }
+			set
+			{
+				ignored = value;
+				if (IsIgnoredChanged != null) IsIgnoredChanged(TypeIsIdentityAdapterFactory.GetAdapter(this), value);
+			}
+		}
+
+		public event IsIgnoredChangedEventHandler IsIgnoredChanged;
+	}
+
+	/// <summary>
+	/// An add-on without an ignored state of its own.
+	/// </summary>
+	[Singleton]
+	[Dependencies(typeof(ApplicationInitialized))]
+	public class ServicePlainAddOn : ISingleton, ITypeIsIdentity
+	{
+		public bool SetHost(IHost host)
+		{
+			return true;
+		}
+
+		public bool ObservationMode
+		{
+			get { return false; }
+		}
+
+		public void OnAfterLoaded()
+		{
+		}
+
+		public void Dispose()
+		{
+		}
+	}
+}
