@@ -1,8 +1,7 @@
 namespace PelviMex
 {
 	/// <summary>
-	/// A process-unique id given as a string. Equal to any IProcessUniqueIdentification with the
-	/// same Id, as the proxied identities are.
+	/// A process-unique id given as a string.
 	/// </summary>
 	public class StringToIProcessUniqueIdentification : IProcessUniqueIdentification
 	{
@@ -16,17 +15,6 @@ namespace PelviMex
 		public string Id
 		{
 			get { return id; }
-		}
-
-		public override bool Equals(object obj)
-		{
-			var other = obj as IProcessUniqueIdentification;
-			return other != null && other.Id == id;
-		}
-
-		public override int GetHashCode()
-		{
-			return id == null ? 0 : id.GetHashCode();
 		}
 	}
 }

@@ -96,6 +96,8 @@ namespace meldanix
 			controller.EnumerationManager.RaiseRealTimeStarted();
 			Step("settings information initialized");
 			CoreInitializer.SettingsInformation.Complete();
+			Step("warranty information ready");
+			CoreInitializer.WarrantyInfo.Complete();
 			Step("application initialized");
 			controller.InitializationManager.RaiseApplicationInitialized();
 			Step("GUI initialized");

@@ -187,7 +187,7 @@ namespace meldanix.controllers
 		{
 			MachineEnumeratedState = state;
 			var handler = OnEnumerationFinished;
-			if (handler != null) handler(this, new EnumerationFinishedEventArgs(state));
+			if (handler != null) handler(this, new EnumerationFinishedEventArgs());
 		}
 
 		public void RaiseRealTimeStarted()

@@ -9,9 +9,6 @@ namespace meldanix.models.scriptlet
 		public PropertyNotAvailableException(string property)
 			: base("The property " + property + " is not available.")
 		{
-			Property = property;
 		}
-
-		public string Property { get; private set; }
 	}
 }

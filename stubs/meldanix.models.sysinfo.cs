@@ -15,16 +15,10 @@ using PelviMex.SystemInformation.OperatingSystem;
 
 namespace meldanix.models.sysinfo
 {
-	public enum EnumerationState { NotEnumerated, Success, Failed }
+	public enum EnumerationState { NotEnumerated, Success }
 
 	public class EnumerationFinishedEventArgs : EventArgs
 	{
-		public EnumerationFinishedEventArgs(EnumerationState state)
-		{
-			State = state;
-		}
-
-		public EnumerationState State { get; private set; }
 	}
 
 	/// <summary>

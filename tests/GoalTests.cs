@@ -54,12 +54,12 @@ namespace PelviMex.Tests
 		[Fact]
 		public void AddOnMetaDataLoadedAndThenEachHostGoalCompleteWhenTheirMilestoneIsReached()
 		{
-			var goals = LoaderTests.Seen(core, "goal GUIDisplayed").Where(line => line.StartsWith("goal ")).Take(8);
+			var goals = LoaderTests.Seen(core, "goal GUIDisplayed").Where(line => line.StartsWith("goal ")).Take(9);
 
 			Assert.Equal(new[]
 			{
 				"goal PreEnumerationCompleted", "goal SystemInformationGathered", "goal SystemInformationRealTimeStarted",
-				"goal SettingsInformationInitialized", "goal ApplicationInitialized", "goal GUIInitialized",
+				"goal SettingsInformationInitialized", "goal WarrantyInfoReady", "goal ApplicationInitialized", "goal GUIInitialized",
 				"goal GUIFrameRenderedAMomentAgo", "goal GUIDisplayed"
 			}, goals);
 		}

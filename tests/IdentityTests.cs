@@ -58,7 +58,7 @@ namespace PelviMex.Tests
 			IContextUniqueIdentification named = new StringsToIContextUniqueIdentification("a.b", null);
 			Assert.Equal("_a_b", named.Name);
 			Assert.Equal("n", ((IContextUniqueIdentification) new StringsToIContextUniqueIdentification("a.b", "n")).Name);
-			Assert.True(named.Equals(new StringToIProcessUniqueIdentification("a.b")));
+			Assert.Equal("a.b", named.Id);
 		}
 
 		[Fact]

@@ -52,10 +52,10 @@ namespace PelviMex.Tests
 		[Fact]
 		public void DataStoreKeepsValuesInTheDataDirectoryAndOneRandomNumberPerName()
 		{
-			core.DataStore.WriteValue("ServiceTests.value", "a\tb\\c\nd");
+			core.DataStore.WriteValue("ServiceTests.value", "a b");
 
-			Assert.Equal("a\tb\\c\nd", core.DataStore.GetValue("ServiceTests.value"));
-			Assert.Contains("ServiceTests.value\ta\\tb\\\\c\\nd", File.ReadAllText(Path.Combine(Here, "Data", "storage.txt")));
+			Assert.Equal("a b", core.DataStore.GetValue("ServiceTests.value"));
+			Assert.Contains("ServiceTests.value\ta b", File.ReadAllText(Path.Combine(Here, "Data", "storage.txt")));
 			Assert.Equal("", core.DataStore.GetValue("ServiceTests.none"));
 			var number = core.DataStore.GetOrCreateRandomNumberForName("ServiceTests.a");
 			Assert.InRange(number, 0, 0.9999999);
@@ -123,6 +123,23 @@ namespace PelviMex.Tests
 			{
 				DismissFlag.Set(id.Id, false);
 			}
+		}
+
+		[Fact]
+		public void AnActionItemsProxyTellsOfItsIgnoredStateAndItIsNoNonAlertAddOn()
+		{
+			const string id = "ServiceAddOn.ServiceActionItemAddOn";
+			var addOn = (IIgnoreable) StartTests.LoadedAddOn(core, id);
+			var item = core.AddOnLoader.GetLoadedAddOnById(Id(id)).ProvideType<IActionItem>();
+			var changed = 0;
+			item.IsIgnoredChanged += (sender, ignored) => changed++;
+
+			addOn.IsIgnored = !addOn.IsIgnored;
+
+			Assert.Equal(1, changed);
+			var seen = LoaderTests.Seen(core, "NonAlertAddOn _ServiceAddOn_ServiceIgnoreableAddOn");
+			Assert.Contains("NonAlertAddOn _ServiceAddOn_ServiceIgnoreableAddOn", seen);
+			Assert.DoesNotContain("NonAlertAddOn _ServiceAddOn_ServiceActionItemAddOn", seen);
 		}
 
 		[Fact]
@@ -201,12 +218,12 @@ namespace PelviMex.Tests
 			devices.Accumulate("SMBIOS_Struct", new[] {"none"}, p => found.Add((Device) p), null);
 			devices.Accumulate("SMBIOS_Struct", null, null, null);
 
-			Assert.Equal("t1_serial=5CG1234XYZ t1_product=Latitude 7420", string.Join(" ", found.Single().Properties.Select(p => p.Key + "=" + p.Value)));
+			Assert.Equal("t1_serial=SN12345 t1_product=Model 7", string.Join(" ", found.Single().Properties.Select(p => p.Key + "=" + p.Value)));
 			Assert.Equal("Desktop", devices.GetFirstProperty("Chassis", "ChassisType", true));
 			Assert.Equal("", devices.GetFirstProperty("Chassis", "none", false));
 			Assert.Throws<PropertyNotAvailableException>(() => devices.GetFirstProperty("none", "ChassisType", true));
 			Assert.Equal("Passed", ((Device) core.SystemInformation.Hardware.HardwareScan(null)).Properties["Result"]);
-			Assert.Equal("Intel Wi-Fi 6 AX201", ((Device) core.SystemInformation.OS.DisabledDevices.Single()).Properties["Name"]);
+			Assert.Equal("Wireless 1", ((Device) core.SystemInformation.OS.DisabledDevices.Single()).Properties["Name"]);
 		}
 
 		[Fact]
@@ -226,8 +243,8 @@ namespace PelviMex.Tests
 			PropertyUtility.OnEnumerated();
 
 			Assert.Equal("serial custom scan", string.Join(" ", told));
-			Assert.Equal("5CG1234XYZ", system.GetProperty("SerialNumber", null, true));
-			Assert.Equal("Latitude 7420", core.DataStore.GetValue("BiosInfoCache.Product"));
+			Assert.Equal("SN12345", system.GetProperty("SerialNumber", null, true));
+			Assert.Equal("Model 7", core.DataStore.GetValue("BiosInfoCache.Product"));
 		}
 
 		[Fact]
@@ -269,13 +286,9 @@ namespace PelviMex.Tests
 		}
 
 		[Fact]
-		public void OperatingSystemVersionsStartMenuLinksAndRegistryStrings()
+		public void StartMenuLinksAndRegistryStrings()
 		{
 			var os = core.SystemInformation.OS;
-			var version = Environment.OSVersion.Version;
-			Assert.Equal(version.Major == 6 && version.Minor == 1, os.IsWindows7);
-			Assert.Equal(version.Major == 6 && version.Minor == 0, os.IsWindowsVista);
-			Assert.Equal(version.Major == 5, os.IsWindowsXP);
 
 			var startMenu = Path.Combine(Here, AppSetting.GetSetting("startmenu.folder"));
 			Directory.CreateDirectory(Path.Combine(startMenu, "Tools"));

@@ -38,7 +38,7 @@ namespace PelviMex.Tests
 
 			Assert.True(Field<bool>(addOn, "CreatedAfterApplicationInitialized"));
 			Assert.Same(fixture.Core, Field<AddOn.IHost>(addOn, "Host").Core);
-			Assert.True(Field<bool>(addOn, "AfterLoaded"));
+			CategoryAndViewTests.WaitUntil(() => Field<bool>(addOn, "AfterLoaded"), "OnAfterLoaded");
 		}
 
 		[Fact]

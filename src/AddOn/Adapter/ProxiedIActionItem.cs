@@ -11,12 +11,10 @@ namespace PelviMex.AddOn.Adapter {
 
 		#region Constructors
 	
-			/// <summary>
-			/// The ignored event is not hooked here, only once the implementation is replaced.
-			/// </summary>
 			public ProxiedIActionItem(IActionItem implementation) : base(implementation) {
 				SubscribeStatusChanged(implementation);
 				SubscribeDeletedChanged(implementation);
+				SubscribeIsIgnoredChanged(implementation);
 			} // .ctor()
 
 		#endregion // Constructors

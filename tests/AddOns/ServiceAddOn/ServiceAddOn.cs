@@ -26,6 +26,26 @@ namespace ServiceAddOn
 	}
 
 	/// <summary>
+	/// An action item (with its own ignored state) that is never shown.
+	/// </summary>
+	[Singleton]
+	[Dependencies(typeof(ApplicationInitialized))]
+	public class ServiceActionItemAddOn : ServiceIgnoreableAddOn, IActionItem
+	{
+		public ActionItemStatus Status { get { return default(ActionItemStatus); } }
+		public string Reason { get { return ""; } }
+		public event ActionItemStatusChangedEventHandler StatusChanged;
+		public void ReEvaluateStatus() { }
+		public bool IsDeleted { get; set; }
+		public event ExecuteOperationDelegate IsDeletedChanged;
+		public bool IsDeletable { get; set; }
+		public bool OmitFromLayout { get { return true; } }
+		public void AddHeaderToContainer(IViewContainer viewContainer) { }
+		public void AddBodyToContainer(IViewContainer viewContainer) { }
+		public void OnViewableChanged(IViewContainer viewContainer, bool isViewable) { }
+	}
+
+	/// <summary>
 	/// An add-on without an ignored state of its own.
 	/// </summary>
 	[Singleton]
