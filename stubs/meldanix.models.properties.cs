@@ -53,13 +53,23 @@ namespace meldanix.models.properties
 			get { return allowed; }
 		}
 
+		static UploadLevel uploadLevel = Enum.TryParse(AppSetting.GetSetting("internet.upload.level").Trim(), true, out uploadLevel) ? uploadLevel : UploadLevel.None;
+
+		/// <summary>
+		/// What the user allows to be uploaded: first the setting internet.upload.level, then the
+		/// user's choice (SetUploadLevel).
+		/// </summary>
 		public static UploadLevel UploadLevelAllowed
 		{
-			get
-			{
-				UploadLevel level;
-				return Enum.TryParse(AppSetting.GetSetting("internet.upload.level").Trim(), true, out level) ? level : UploadLevel.None;
-			}
+			get { return uploadLevel; }
+		}
+
+		/// <summary>
+		/// Host side: the user chose what may be uploaded.
+		/// </summary>
+		public static void SetUploadLevel(UploadLevel level)
+		{
+			uploadLevel = level;
 		}
 
 		public static void RegisterIsAllowedObserver(InternetAccessChangedDelegate observer)

@@ -186,6 +186,24 @@ namespace PelviMex.Tests
 			}
 		}
 
+		[Theory]
+		[InlineData(InternetAccess.UploadLevel.None, InternetAccessUploadLevel.None)]
+		[InlineData(InternetAccess.UploadLevel.Safe, InternetAccessUploadLevel.ScriptletEvents)]
+		[InlineData(InternetAccess.UploadLevel.SearchData, InternetAccessUploadLevel.HashInformation)]
+		[InlineData(InternetAccess.UploadLevel.Unlimited, InternetAccessUploadLevel.Unlimited)]
+		public void UploadLevelsAreTheHostsMapped(InternetAccess.UploadLevel chosen, InternetAccessUploadLevel allowed)
+		{
+			InternetAccess.SetUploadLevel(chosen);
+			try
+			{
+				Assert.Equal(allowed, core.Internet.Access.UploadLevelAllowed);
+			}
+			finally
+			{
+				InternetAccess.SetUploadLevel(InternetAccess.UploadLevel.Unlimited);
+			}
+		}
+
 		[Fact]
 		public void InternetAccessFollowsTheHostsChoice()
 		{
