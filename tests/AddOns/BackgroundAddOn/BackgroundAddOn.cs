@@ -10,7 +10,7 @@ namespace BackgroundAddOn
 	/// </summary>
 	[Singleton]
 	[Dependencies(typeof(ApplicationInitialized))]
-	public class BackgroundAddOn : ISingleton, ITypeIsIdentity
+	public class BackgroundAddOn : TestAddOns.PlainAddOn
 	{
 		public BackgroundAddOn()
 		{
@@ -24,24 +24,6 @@ namespace BackgroundAddOn
 		private static void Submit(int from, int to)
 		{
 			for (var i = from; i <= to; i++) Core.Instance.DataRedistributor.SubmitData("bg#" + i + "#");
-		}
-
-		public bool SetHost(IHost host)
-		{
-			return true;
-		}
-
-		public bool ObservationMode
-		{
-			get { return false; }
-		}
-
-		public void OnAfterLoaded()
-		{
-		}
-
-		public void Dispose()
-		{
 		}
 	}
 }

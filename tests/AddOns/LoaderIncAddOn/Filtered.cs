@@ -14,24 +14,7 @@ namespace LoaderIncAddOn
 	/// some of them out.
 	/// </summary>
 	[Singleton]
-	public class Filtered : ISingleton, ITypeIsIdentity
+	public class Filtered : TestAddOns.PlainAddOn
 	{
-		public bool SetHost(IHost host)
-		{
-			return true;
-		}
-
-		public bool ObservationMode
-		{
-			get { return false; }
-		}
-
-		public void OnAfterLoaded()
-		{
-		}
-
-		public void Dispose()
-		{
-		}
 	}
 }

@@ -7,7 +7,7 @@ namespace LoaderSwap
 	/// Built twice (LoaderSwap1.dll, LoaderSwap2.dll with V2) for loading later from TestAddOns/:
 	/// Swapped's version rises, Kept's falls, Fixed's rises but it is not proxied.
 	/// </summary>
-	public abstract class Base : ISingleton, ITypeIsIdentity, ILabeled
+	public abstract class Base : TestAddOns.PlainAddOn, ILabeled
 	{
 		public bool Disposed;
 
@@ -16,21 +16,7 @@ namespace LoaderSwap
 			get { return GetType().Assembly.GetName().Name; }
 		}
 
-		public bool SetHost(IHost host)
-		{
-			return true;
-		}
-
-		public bool ObservationMode
-		{
-			get { return false; }
-		}
-
-		public void OnAfterLoaded()
-		{
-		}
-
-		public void Dispose()
+		public override void Dispose()
 		{
 			Disposed = true;
 		}

@@ -50,24 +50,7 @@ namespace ServiceAddOn
 	/// </summary>
 	[Singleton]
 	[Dependencies(typeof(ApplicationInitialized))]
-	public class ServicePlainAddOn : ISingleton, ITypeIsIdentity
+	public class ServicePlainAddOn : TestAddOns.PlainAddOn
 	{
-		public bool SetHost(IHost host)
-		{
-			return true;
-		}
-
-		public bool ObservationMode
-		{
-			get { return false; }
-		}
-
-		public void OnAfterLoaded()
-		{
-		}
-
-		public void Dispose()
-		{
-		}
 	}
 }
