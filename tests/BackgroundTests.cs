@@ -149,9 +149,10 @@ namespace PelviMex.Tests
 		public void TheArchiveSettingsSetTheMaximumAgeOrTurnTheAgentOff(string enable, bool oldKept)
 		{
 			var build = "bg" + Guid.NewGuid().ToString("N");
-			var pcdr = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PCDr", build);
-			var old = Directory.CreateDirectory(Path.Combine(pcdr, "cache", "archives", (Now - 2 * 86400).ToString())).FullName;
-			var young = Directory.CreateDirectory(Path.Combine(pcdr, "cache", "archives", (Now - 43200).ToString())).FullName;
+			// The cache of another build: beside this build's (<program data>/<build>/cache).
+			var buildFolder = Path.Combine(Directory.GetParent(ProgramDataAccessHelper.CachePath).Parent.FullName, build);
+			var old = Directory.CreateDirectory(Path.Combine(buildFolder, "cache", "archives", (Now - 2 * 86400).ToString())).FullName;
+			var young = Directory.CreateDirectory(Path.Combine(buildFolder, "cache", "archives", (Now - 43200).ToString())).FullName;
 			try
 			{
 				var settings = new Dictionary<string, string> {{"custom.BuildID", build}, {"ScriptResultArchive.enable", enable}, {"ScriptResultArchive.max.age.days", "1"}};
@@ -165,7 +166,7 @@ namespace PelviMex.Tests
 			}
 			finally
 			{
-				Directory.Delete(pcdr, true);
+				Directory.Delete(buildFolder, true);
 			}
 		}
 
