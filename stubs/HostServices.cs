@@ -4,9 +4,9 @@
 // completes. The real application is a WPF desktop program; these do the same small work here.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using meldanix.helpers.externalinterfaces;
+using meldanix.helpers.utilityclasses;
 using meldanix.models.properties;
 using PelviMex;
 using PelviMex.Actions;
@@ -173,8 +173,7 @@ namespace meldanix
 	{
 		public Application()
 		{
-			DataDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AppSetting.GetSetting("data.directory"));
-			Directory.CreateDirectory(DataDirectory);
+			DataDirectory = HostFiles.DataDirectory;
 		}
 
 		public string DataDirectory { get; private set; }

@@ -24,11 +24,17 @@ namespace meldanix.helpers.utilityclasses
 			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
 		}
 
+		/// <summary>
+		/// The data directory, created when missing.
+		/// </summary>
+		public static string DataDirectory
+		{
+			get { return Directory.CreateDirectory(BesideProgram(AppSetting.GetSetting("data.directory"))).FullName; }
+		}
+
 		public static string InDataDirectory(string name)
 		{
-			var directory = BesideProgram(AppSetting.GetSetting("data.directory"));
-			Directory.CreateDirectory(directory);
-			return Path.Combine(directory, name);
+			return Path.Combine(DataDirectory, name);
 		}
 
 		public static List<string[]> ReadRows(string path)
