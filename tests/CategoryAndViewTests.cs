@@ -41,12 +41,7 @@ namespace PelviMex.Tests
 
 		internal static void WaitUntil(Func<bool> condition, string what)
 		{
-			var until = DateTime.UtcNow.AddSeconds(20);
-			while (!condition())
-			{
-				Assert.True(DateTime.UtcNow < until, what);
-				Thread.Sleep(20);
-			}
+			Assert.True(SpinWait.SpinUntil(condition, 20000), what);
 		}
 
 		private static object Static(Type type, string name)

@@ -34,17 +34,7 @@ namespace PelviMex.Tests
 		internal static List<string> Seen(ICore core, string line)
 		{
 			var seen = StartTests.Field<List<string>>(StartTests.LoadedAddOn(core, "LoaderAddOn.Recorder"), "Seen");
-			for (var i = 0; i < 200; i++)
-			{
-				lock (seen)
-				{
-					if (seen.Contains(line))
-					{
-						break;
-					}
-				}
-				Thread.Sleep(50);
-			}
+			SpinWait.SpinUntil(() => { lock (seen) return seen.Contains(line); }, 10000);
 			lock (seen) return seen.ToList();
 		}
 

@@ -127,16 +127,12 @@ namespace PelviMex.Tests
 
 		private static T Until<T>(Func<T> found) where T : class
 		{
-			for (var i = 0; i < 150; i++)
+			T result = null;
+			if (!SpinWait.SpinUntil(() => (result = found()) != null, 30000))
 			{
-				var result = found();
-				if (result != null)
-				{
-					return result;
-				}
-				Thread.Sleep(200);
+				throw new TimeoutException("The plug-in was not (re)loaded.");
 			}
-			throw new TimeoutException("The plug-in was not (re)loaded.");
+			return result;
 		}
 	}
 }
