@@ -57,7 +57,8 @@ namespace PelviMex.Tests
 		{
 			var settings = new Dictionary<string, string> {{"pcdroverrides:Customer", "dell"}, {"skip.addons", "LoaderAddOn.Unproxied"}};
 			var dlls = new[] {"LoaderAddOn.dll", "LoaderIncAddOn.dll", "LoaderDscAddOn.dll", "LoaderLttAddOn.dll"};
-			using (var run = new ProgramRun(settings, dlls))
+			// The folder's path holds the filtered words too: only the file's name counts.
+			using (var run = new ProgramRun(settings, dlls, null, "pelvimex-run-inc-ltt-"))
 			{
 				Assert.True(run.WaitFor("host: pre-enumeration finished"), run.Output);
 				var output = run.End();

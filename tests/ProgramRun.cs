@@ -24,10 +24,11 @@ namespace PelviMex.Tests
 		/// <param name="settings">appSettings keys, or "pcdroverrides:Key" for the override section.</param>
 		/// <param name="addOns">file names of test add-on DLLs (from the tests' AddOns folder) to put in AddOns/.</param>
 		/// <param name="prepare">writes further files into the program's folder before the start.</param>
-		public ProgramRun(IDictionary<string, string> settings, IEnumerable<string> addOns, Action<string> prepare = null)
+		/// <param name="folderPrefix">the start of the program's folder's name.</param>
+		public ProgramRun(IDictionary<string, string> settings, IEnumerable<string> addOns, Action<string> prepare = null, string folderPrefix = "pelvimex-run-")
 		{
 			var here = AppDomain.CurrentDomain.BaseDirectory;
-			Folder = Path.Combine(Path.GetTempPath(), "pelvimex-run-" + Guid.NewGuid().ToString("N"));
+			Folder = Path.Combine(Path.GetTempPath(), folderPrefix + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(Folder, "AddOns"));
 			Directory.CreateDirectory(Path.Combine(Folder, "SoftwareTweaks"));
 			foreach (var file in new[] {"PelviMex.exe", "PelviMex.exe.config", "Mono.Security.dll"})

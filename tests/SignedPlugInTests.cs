@@ -128,9 +128,24 @@ namespace PelviMex.Tests
 		private static T Until<T>(Func<T> found) where T : class
 		{
 			T result = null;
-			if (!SpinWait.SpinUntil(() => (result = found()) != null, 30000))
+			Exception last = null;
+			// The loader takes no lock: a read that meets a reload writing its dictionary counts
+			// as not loaded yet.
+			Func<bool> read = () =>
 			{
-				throw new TimeoutException("The plug-in was not (re)loaded.");
+				try
+				{
+					return (result = found()) != null;
+				}
+				catch (Exception e)
+				{
+					last = e;
+					return false;
+				}
+			};
+			if (!SpinWait.SpinUntil(read, 30000))
+			{
+				throw new TimeoutException("The plug-in was not (re)loaded.", last);
 			}
 			return result;
 		}

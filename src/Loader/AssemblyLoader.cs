@@ -201,7 +201,7 @@ namespace PelviMex.Loader
                 notAllowedNames.Add("ltt");
                 IEnumerable<string> addOnFilePaths = addOnFileNames.Where(fileName =>
                 {
-                    return !notAllowedNames.Any(notAllowed => fileName.ToLowerInvariant().Contains(notAllowed.ToLowerInvariant()));
+                    return !notAllowedNames.Any(notAllowed => Path.GetFileName(fileName).ToLowerInvariant().Contains(notAllowed.ToLowerInvariant()));
                 });
                 foreach (string addOnFilePath in addOnFilePaths)
                 {

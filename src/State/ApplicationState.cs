@@ -1,7 +1,7 @@
 namespace PelviMex.State
 {
     /// <summary>
-    /// Where the SupportAssist agent stands on this machine.
+    /// Where the agent stands on this machine.
     /// </summary>
     public enum ApplicationState
     {

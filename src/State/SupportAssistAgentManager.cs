@@ -5,13 +5,13 @@ using PelviMex.Actions;
 namespace PelviMex.State
 {
     /// <summary>
-    /// Downloads the SupportAssist agent's installer in the background and, once it is there,
+    /// Downloads the agent's installer in the background and, once it is there,
     /// installs the agent.
     /// </summary>
     public class SupportAssistAgentManager : IApplicationManager
     {
         private const string InstallerUrlSettingKey = "agent.installer.url";
-        private const string InstallerFileName = "SupportAssistAgentInstaller.exe";
+        private const string InstallerFileName = "AgentInstaller.exe";
         private const string SilentInstallArgument = "/S";
 
         public SupportAssistAgentManager()

@@ -336,6 +336,7 @@ namespace meldanix.Core.Utility
             if (unixTimestamp == 0) {
                 unixTimestamp = (long)(DateTime.UtcNow - UnixEpoch).TotalSeconds;
             }
+            _archiveDirectory.Refresh();
             if (!_archiveDirectory.Exists)
             {
                 return;
