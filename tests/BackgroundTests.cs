@@ -205,6 +205,7 @@ namespace PelviMex.Tests
 				run.End();
 
 				Assert.Empty(Directory.GetFiles(Path.Combine(run.Folder, "Data"), "*installer*", SearchOption.AllDirectories));
+				Assert.False(File.Exists(Path.Combine(run.Folder, "Data", "AgentInstaller.exe")));
 				Assert.DoesNotContain("InProgress", string.Concat(Directory.GetFiles(run.Folder, "storage.txt", SearchOption.AllDirectories).Select(File.ReadAllText)));
 			}
 		}
