@@ -50,6 +50,8 @@ namespace PelviMex.Tests
 			Assert.DoesNotContain("LoaderAddOn.Hidden", ids);
 			Assert.DoesNotContain("LoaderAddOn.Plain", ids);
 			Assert.DoesNotContain("LoaderAddOn.Base", ids);
+			Assert.DoesNotContain("LoaderAddOn.Waiting", ids);
+			Assert.DoesNotContain("LoaderAddOn.Refusing", ids);
 		}
 
 		[Fact]
@@ -101,6 +103,7 @@ namespace PelviMex.Tests
 			Assert.Equal("1.2", core.AddOnLoader.GetAddOnVersionStringById(Id("LoaderAddOn.Late")));
 			Assert.Null(core.AddOnLoader.GetAddOnVersionStringById(Id("LoaderAddOn.Recorder")));
 			Assert.Null(core.AddOnLoader.GetAddOnVersionStringById(Id("LoaderAddOn.None")));
+			Assert.Equal("3", core.AddOnLoader.GetAddOnVersionStringById(Id("LoaderAddOn.Waiting")));
 			Assert.Equal("LoaderAddOn.Late", core.AddOnLoader.AttemptGetIdFromClassName("LoaderAddOn.Late").Id);
 			Assert.Equal("LoaderAddOn.Unproxied", core.AddOnLoader.AttemptGetIdFromClassName("LoaderAddOn.Unproxied").Id);
 			Assert.Null(core.AddOnLoader.AttemptGetIdFromClassName("LoaderAddOn.None"));
@@ -119,6 +122,27 @@ namespace PelviMex.Tests
 			Assert.Null(core.AddOnLoader.GetLoadedAddOnSingletonById(Id("LoaderAddOn.Refusing")));
 			Assert.Contains("NonAlertAddOn _LoaderAddOn_Recorder", seen);
 			Assert.DoesNotContain("NonAlertAddOn _LoaderAddOn_Refusing", seen);
+		}
+
+		[Fact]
+		public void AnIdThatTwoAssembliesExportLoadsOnceAndTheOtherIsLogged()
+		{
+			var here = AppDomain.CurrentDomain.BaseDirectory;
+			Action<string> prepare = folder =>
+			{
+				foreach (var dll in new[] {"LoaderSwap1.dll", "LoaderSwap2.dll"})
+				{
+					File.Copy(Path.Combine(here, "TestAddOns", dll), Path.Combine(folder, "AddOns", dll));
+				}
+			};
+			using (var run = new ProgramRun(new Dictionary<string, string>(), new string[0], prepare))
+			{
+				Assert.True(run.WaitFor("host: running the UI queue"), run.Output);
+				var output = run.End();
+
+				Assert.Single(output.Split('\n'), line => line.StartsWith("host: add-on loaded: LoaderSwap.Swapped"));
+				Assert.Contains("AddOn metadata could not be read for AddOn Type.AssemblyQualifiedName:LoaderSwap.Swapped", output);
+			}
 		}
 
 		[Fact]
@@ -173,6 +197,8 @@ namespace PelviMex.Tests
 			var swapped = StartTests.LoadedAddOn(core, "LoaderSwap.Swapped");
 			var kept = StartTests.LoadedAddOn(core, "LoaderSwap.Kept");
 			var fixedAddOn = StartTests.LoadedAddOn(core, "LoaderSwap.Fixed");
+			var refused = StartTests.LoadedAddOn(core, "LoaderSwap.Refused");
+			var watching = StartTests.LoadedAddOn(core, "LoaderSwap.Watching");
 			var label = core.AddOnLoader.GetLoadedAddOnById(Id("LoaderSwap.Swapped")).ProvideType<ILabeled>();
 			var told = false;
 			core.AddOnLoader.GetLoadedAddOnById(Id("LoaderSwap.Swapped")).ProvideType<IProxyAddOnReplacementNotifier>()
@@ -200,6 +226,11 @@ namespace PelviMex.Tests
 			Assert.Same(fixedAddOn, core.AddOnLoader.GetLoadedAddOnSingletonById(Id("LoaderSwap.Fixed")));
 			Assert.False(StartTests.Field<bool>(fixedAddOn, "Disposed"));
 			Assert.Contains("Disallowed attempt to re-create non-proxied addon", log.ToString());
+			// A replacement that refuses its host, or observes, leaves the original in place.
+			Assert.Same(refused, core.AddOnLoader.GetLoadedAddOnSingletonById(Id("LoaderSwap.Refused")));
+			Assert.Equal("LoaderSwap1", core.AddOnLoader.GetLoadedAddOnById(Id("LoaderSwap.Refused")).ProvideType<ILabeled>().Label);
+			Assert.Same(watching, core.AddOnLoader.GetLoadedAddOnSingletonById(Id("LoaderSwap.Watching")));
+			Assert.False(StartTests.Field<bool>(watching, "Disposed"));
 		}
 	}
 }

@@ -128,24 +128,9 @@ namespace PelviMex.Tests
 		private static T Until<T>(Func<T> found) where T : class
 		{
 			T result = null;
-			Exception last = null;
-			// The loader takes no lock: a read that meets a reload writing its dictionary counts
-			// as not loaded yet.
-			Func<bool> read = () =>
+			if (!SpinWait.SpinUntil(() => (result = found()) != null, 30000))
 			{
-				try
-				{
-					return (result = found()) != null;
-				}
-				catch (Exception e)
-				{
-					last = e;
-					return false;
-				}
-			};
-			if (!SpinWait.SpinUntil(read, 30000))
-			{
-				throw new TimeoutException("The plug-in was not (re)loaded.", last);
+				throw new TimeoutException("The plug-in was not (re)loaded.");
 			}
 			return result;
 		}

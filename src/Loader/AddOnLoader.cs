@@ -147,6 +147,7 @@ namespace PelviMex.Loader
         /// <param name="addOnInfo"></param>
         private void RecreateInstance(SingletonAddOnInfo addOnInfo) {
             ITypeProvider originalTypeProvider = addOnInfo.Adapter;
+            ITypeProvider originalProxy = addOnInfo.Proxy;
             ISingleton originalSingleton = addOnInfo.Instance;
 
             // allow recreate to try to add a new instance back for the existing addOnInfo
@@ -160,11 +161,10 @@ namespace PelviMex.Loader
 
             bool successfulAdapterRecreate = TryCreateSingletonInstance( addOnInfo );
 
-            // Returns here when the new instance was not created. Adapter and the instance index
-            // are not restored on this path.
+            // When the new instance was not created, the original is restored below.
             if( addOnInfo.Instance == null ) {
                 Log.Error( "The addon claims successful replacement, but has no Instance defined" );
-                return;
+                successfulAdapterRecreate = false;
             }
 
             ProxiedAddOnAdapter replacedProxy = null;
@@ -204,10 +204,15 @@ namespace PelviMex.Loader
 
                 originalSingleton.Dispose();
             } else {
+                ISingleton rejectedSingleton = addOnInfo.Instance;
                 addOnInfo.Adapter = originalTypeProvider;
+                addOnInfo.Proxy = originalProxy;
+                addOnInfo.Instance = originalSingleton;
                 lock( addOnInfoByAddOn ) {
+                    if( rejectedSingleton != null ) {addOnInfoByAddOn.Remove( rejectedSingleton );}
                     addOnInfoByAddOn.Add( originalSingleton, addOnInfo );
                 }
+                if( rejectedSingleton != null ) {rejectedSingleton.Dispose();}
             }
         }
 
@@ -237,8 +242,11 @@ namespace PelviMex.Loader
         public event AddOnLoadedEventHandler AddOnLoaded;
 
         public List<IProcessUniqueIdentification> GetAllLoadedAddonIds() {
-            return addOnInfoById.Select( addon => new StringToIProcessUniqueIdentification( addon.Key ) )
-                                .Cast<IProcessUniqueIdentification>().ToList();
+            lock( addOnInfoById ) {
+                return addOnInfoById.Where( addon => addon.Value.Instance != null )
+                                    .Select( addon => new StringToIProcessUniqueIdentification( addon.Key ) )
+                                    .Cast<IProcessUniqueIdentification>().ToList();
+            }
         }
 
         /// <summary>
@@ -287,25 +295,32 @@ namespace PelviMex.Loader
                     singletonAddOnInfo = new SingletonAddOnInfo( assemblyInfo, type, null, null, null );
                     singletonAddOnInfo.GoalsDependentOn = GoalsFromDependenciesAttributes( type.GetCustomAttributes( typeof(DependenciesAttribute), false ), false, singletonAddOnInfo ).ToList();
 
-                    assemblyInfo.CacheTypeInfoByFullTypeName( type.FullName, singletonAddOnInfo );
-
                     lock( addOnInfoById ) {
                         addOnInfoById.Add( pid, singletonAddOnInfo );
                     }
+
+                    assemblyInfo.CacheTypeInfoByFullTypeName( type.FullName, singletonAddOnInfo );
                 }
-                catch( Exception ) {}
+                catch( Exception x ) {
+                    Log.Error( "AddOn metadata could not be read for " +
+                               "AddOn Type.AssemblyQualifiedName:" + type.AssemblyQualifiedName + "\n" + x );
+                }
             }
         }
 
         /// <summary>
         /// A missing current version always allows the update, and a missing new version never
-        /// does. Otherwise the versions are compared as ordinal-culture strings, not numerically,
-        /// so "10" sorts below "9".
+        /// does. Otherwise versions of numbers ("2", "1.10") are compared numerically, so "10"
+        /// sorts above "9", and other versions as culture strings.
         /// </summary>
         private static bool VersionRulesAllowProxying(string potentialAddOnVersion, string currentVersion) {
             if( currentVersion == null ) {return true;}
             if( potentialAddOnVersion == null ) {return false;}
             if( potentialAddOnVersion == currentVersion ) {return true;}
+            Version potential, current; // ".0" lets a single number parse as a version
+            if( Version.TryParse( potentialAddOnVersion + ".0", out potential ) && Version.TryParse( currentVersion + ".0", out current ) ) {
+                return potential > current;
+            }
             return ( potentialAddOnVersion.CompareTo( currentVersion ) > 0 );
         }
 
@@ -397,19 +412,8 @@ namespace PelviMex.Loader
                 singletonAddOnInfo.DeferLoadedEvent( addOnLoadedHandler );
             }
 
-            // When IfNotCompleteSubscribe returns true, the goal is already complete and no
-            // subscription exists, so OnGoalCompleted is called here directly. Without this call
-            // the add-on would wait for a completion event that never fires.
-            if( goal.IfNotCompleteSubscribe( OnGoalCompleted ) ) {
-                // true ==> we will make this call now, once to keep
-                // our management of the addon proper.
-                OnGoalCompleted( goal );
-                return;
-            }
-            
-            // the no case here does usually mean it really is no, so hook our potential addon's hook
-            // into the event with somebody who will determine the appropriate effect, given the current
-            // singleton's management rules.
+            // hook our potential addon's hook into the event with somebody who will determine the
+            // appropriate effect, given the current singleton's management rules.
             if( !addOnsDependentOnGoal.ContainsKey( goal ) ) {
                 addOnsDependentOnGoal[goal] = new List<SingletonAddOnInfo>{ singletonAddOnInfo };
             } else {
@@ -417,6 +421,15 @@ namespace PelviMex.Loader
                 if( false == addOnsDependentOnGoalLocal.Contains(singletonAddOnInfo) ) {
                     addOnsDependentOnGoalLocal.Add( singletonAddOnInfo );
                 }
+            }
+
+            // When IfNotCompleteSubscribe returns true, the goal completed since the caller listed
+            // it as incomplete and no subscription exists, so OnGoalCompleted is called for it
+            // here. Without this call the add-on would wait for a completion event that never
+            // fires. It runs on the pool, as a completion event's handler would: once the caller,
+            // still adding the add-on's other goals, releases its locks.
+            if( goal.IfNotCompleteSubscribe( OnGoalCompleted ) ) {
+                ThreadPool.QueueUserWorkItem( a => OnGoalCompleted( goal ) );
             }
         }
 
@@ -531,8 +544,8 @@ namespace PelviMex.Loader
 
                     lock (addOnsDependentOnGoal) {
                         foreach (var depOnCategoryImplGoal in goalsDependentOnCategoryImpl) {
-                            // This indexer throws if the goal's entry was already removed by its
-                            // own completion. The exception then escapes HandleIncompleteGoals.
+                            // A goal's entry is gone once its own completion removed it.
+                            if (!addOnsDependentOnGoal.ContainsKey(depOnCategoryImplGoal)) {continue;}
                             addOnsDependentOnGoal[depOnCategoryImplGoal].Remove(singletonAddOnInfo);
                             if (addOnsDependentOnGoal[depOnCategoryImplGoal].Count == 0) {
                                 addOnsDependentOnGoal.Remove(depOnCategoryImplGoal);
@@ -866,9 +879,8 @@ namespace PelviMex.Loader
                     return null;
                 }
 
-                // This throws when the id is known but no instance has been created yet, because
-                // Instance is null before loading.
-                object[] versionAttributes = addOnInfo.Instance.GetType().GetCustomAttributes( typeof(SingletonVersionAttribute), false );
+                // The instance's type, or the add-on's type while no instance has been created yet.
+                object[] versionAttributes = ( addOnInfo.Instance != null ? addOnInfo.Instance.GetType() : addOnInfo.Type ).GetCustomAttributes( typeof(SingletonVersionAttribute), false );
                 return ( versionAttributes.Length == 0 ) ? null : versionAttributes[0].ToString();
             }
         }

@@ -91,6 +91,9 @@ namespace PelviMex.Loader
                 return;
             }
 
+            // A protected load that failed during process exit gives no assembly.
+            if (assembly == null) { return; }
+
             AssemblyInfo assemblyInfo = new AssemblyInfo(assembly);
             lock (assemblyInfo)
             {
@@ -324,13 +327,19 @@ namespace PelviMex.Loader
             {
                 string fullPath = assemblyDirectory + "\\" + assemblyName;
 
-                if ( ( protection == AssemblyLoadingSignatureProtection.Protected ) && (!AssemblyHasValidCertificate(fullPath) ) )
+                byte[] rawAssembly;
+                // The file is held open for reading from the certificate check to the read, so that
+                // it cannot be changed in between.
+                using (new FileStream(fullPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    Log.Debug("File not loaded: '" + fullPath + "'");
-                    continue;
-                }
+                    if ( ( protection == AssemblyLoadingSignatureProtection.Protected ) && (!AssemblyHasValidCertificate(fullPath) ) )
+                    {
+                        Log.Debug("File not loaded: '" + fullPath + "'");
+                        continue;
+                    }
 
-                byte[] rawAssembly = File.ReadAllBytes(fullPath);
+                    rawAssembly = File.ReadAllBytes(fullPath);
+                }
 
                 Assembly assembly = Assembly.Load(rawAssembly);
 

@@ -24,7 +24,10 @@ namespace PelviMex.Loader
         {
             get
             {
-                return NotificationsDictionary.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+                lock (NotificationsDictionary)
+                {
+                    return NotificationsDictionary.ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
+                }
             }
         }
 
@@ -73,13 +76,19 @@ namespace PelviMex.Loader
 
                         if (!LoadedAssemblyVersions.Keys.Contains(assemblyPathFileName) || version > LoadedAssemblyVersions[assemblyPathFileName])
                         {
-                            if (!AssemblyLoader.AssemblyHasValidCertificate(assemblyPath))
+                            Assembly assembly;
+                            // The file is held open for reading from the certificate check to the
+                            // read, so that it cannot be changed in between.
+                            using (new FileStream(assemblyPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                             {
-                                _log.Error("Failed to load '" + assemblyPath + "'.");
-                                continue;
-                            }
+                                if (!AssemblyLoader.AssemblyHasValidCertificate(assemblyPath))
+                                {
+                                    _log.Error("Failed to load '" + assemblyPath + "'.");
+                                    continue;
+                                }
 
-                            Assembly assembly = LoadDllAndReleaseHandle(assemblyPath);
+                                assembly = LoadDllAndReleaseHandle(assemblyPath);
+                            }
 
                             InstantiateINotificationTypesFromAssembly(assembly, assemblyPath);
                         }
@@ -128,7 +137,10 @@ namespace PelviMex.Loader
                 try
                 {
                     INotification notification = Activator.CreateInstance(notificationType, _repo) as INotification;
-                    NotificationsDictionary[notification.GetType().Name] = notification;
+                    lock (NotificationsDictionary)
+                    {
+                        NotificationsDictionary[notification.GetType().Name] = notification;
+                    }
                 }
                 catch (NullReferenceException)
                 {

@@ -85,7 +85,11 @@ namespace PelviMex.Loader
                     .GetFiles(_directory, "*.dll")
                     .Select(Path.GetFileName);
 
-                AssemblyLoader.LoadAssembliesFromAssemblyLocationWithoutCaching(OnAssemblyLoaded, Location, dlls);
+                // Loads, and the reloads that the watcher starts on pool threads, take turns.
+                lock (_tweaks)
+                {
+                    AssemblyLoader.LoadAssembliesFromAssemblyLocationWithoutCaching(OnAssemblyLoaded, Location, dlls);
+                }
             }
             catch (Exception ex)
             {
@@ -97,26 +101,29 @@ namespace PelviMex.Loader
         {
             try
             {
-                // Determine list of files which have changed or been added and their version numbers.
-                List<string> filesUpdated = new List<string>();
-                foreach (string assemblyPath in Directory.GetFiles(_directory, "*.dll"))
+                lock (_tweaks)
                 {
-                    Version version = AssemblyName.GetAssemblyName(assemblyPath).Version;
-                    string assemblyPathFileName = Path.GetFileName(assemblyPath);
-                    if (assemblyPathFileName == null)
+                    // Determine list of files which have changed or been added and their version numbers.
+                    List<string> filesUpdated = new List<string>();
+                    foreach (string assemblyPath in Directory.GetFiles(_directory, "*.dll"))
                     {
-                        Log.Error("AssemblyPath filename is null: " + assemblyPath);
-                        continue;
+                        Version version = AssemblyName.GetAssemblyName(assemblyPath).Version;
+                        string assemblyPathFileName = Path.GetFileName(assemblyPath);
+                        if (assemblyPathFileName == null)
+                        {
+                            Log.Error("AssemblyPath filename is null: " + assemblyPath);
+                            continue;
+                        }
+
+                        if (!LoadedAssemblyVersions.Keys.Contains(assemblyPathFileName) || version > LoadedAssemblyVersions[assemblyPathFileName])
+                        {
+                            filesUpdated.Add(assemblyPathFileName);
+                        }
                     }
 
-                    if (!LoadedAssemblyVersions.Keys.Contains(assemblyPathFileName) || version > LoadedAssemblyVersions[assemblyPathFileName])
-                    {
-                        filesUpdated.Add(assemblyPathFileName);
-                    }
+                    IEnumerable<string> dlls = filesUpdated;
+                    AssemblyLoader.LoadAssembliesFromAssemblyLocationWithoutCaching(OnAssemblyLoaded, Location, dlls);
                 }
-
-                IEnumerable<string> dlls = filesUpdated;
-                AssemblyLoader.LoadAssembliesFromAssemblyLocationWithoutCaching(OnAssemblyLoaded, Location, dlls);
             }
             catch (Exception ex)
             {
@@ -135,9 +142,12 @@ namespace PelviMex.Loader
 
         public ISoftwareTweak GetSoftwareTweakById(string id)
         {
-            if (Tweaks.ContainsKey(id))
+            lock (_tweaks)
             {
-                return Tweaks[id];
+                if (Tweaks.ContainsKey(id))
+                {
+                    return Tweaks[id];
+                }
             }
             Log.Debug("Tweaks collection does not contain key " + id);
             return null;

@@ -5,6 +5,7 @@ namespace PelviMex.Loader
     internal class ViewCategoryLoader
     {
         public static ViewCategoryLoader Instance = new ViewCategoryLoader();
+        private static readonly ILog Log = Core.Instance.GetLogger(typeof(ViewCategoryLoader));
 
         public void LoadMetadataFromAssembly(AssemblyLoader.AssemblyInfo assemblyInfo)
         {
@@ -19,9 +20,9 @@ namespace PelviMex.Loader
                     IGoal viewCategory;
                     AddOnLoader.Instance.GoalInstanceFromType(type, out viewCategory, true);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // ignore
+                    Log.Error("View category could not be loaded: " + type.AssemblyQualifiedName + "\n" + ex);
                 }
             }
         }

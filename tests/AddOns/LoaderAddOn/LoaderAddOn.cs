@@ -129,6 +129,14 @@ namespace LoaderAddOn
 		}
 	}
 
+	/// <summary>
+	/// Known but never created: it waits on the exit, which creates no add-on.
+	/// </summary>
+	[Singleton, SingletonVersion("3"), Dependencies(typeof(ApplicationExitInitiated))]
+	public class Waiting : Base
+	{
+	}
+
 	[Singleton]
 	public class Observing : Base
 	{

@@ -5,7 +5,8 @@ namespace LoaderSwap
 {
 	/// <summary>
 	/// Built twice (LoaderSwap1.dll, LoaderSwap2.dll with V2) for loading later from TestAddOns/:
-	/// Swapped's version rises, Kept's falls, Fixed's rises but it is not proxied.
+	/// Swapped's version rises, Kept's falls, Fixed's rises but it is not proxied; Refused's and
+	/// Watching's rise, but their V2 refuses its host or observes.
 	/// </summary>
 	public abstract class Base : TestAddOns.PlainAddOn, ILabeled
 	{
@@ -26,9 +27,13 @@ namespace LoaderSwap
 	[Singleton, SingletonVersion("2")] public class Swapped : Base {}
 	[Singleton, SingletonVersion("1")] public class Kept : Base {}
 	[Singleton, SingletonVersion("2"), ProxyRequirements(false)] public class Fixed : Base {}
+	[Singleton, SingletonVersion("2")] public class Refused : Base, ISingleton { public new bool SetHost(IHost host) { return false; } }
+	[Singleton, SingletonVersion("2")] public class Watching : Base, ISingleton { public new bool ObservationMode { get { return true; } } }
 #else
 	[Singleton, SingletonVersion("1")] public class Swapped : Base {}
 	[Singleton, SingletonVersion("2")] public class Kept : Base {}
 	[Singleton, SingletonVersion("1"), ProxyRequirements(false)] public class Fixed : Base {}
+	[Singleton, SingletonVersion("1")] public class Refused : Base {}
+	[Singleton, SingletonVersion("1")] public class Watching : Base {}
 #endif
 }
