@@ -30,6 +30,8 @@ namespace PelviMex
 				isComplete = true;
 			} else {
 				initializer.Subscribe(OnComplete);
+				// Completion between the check above and the subscription fired no event.
+				if (initializer.IsAlreadyCompleted) OnComplete();
 			}
 		}
 		bool IGoal.IsComplete {

@@ -9,6 +9,7 @@ using meldanix.Core.State;
 using meldanix.Core.Utilities;
 using PelviMex.AddOn;
 using PelviMex.FlowControl;
+using PelviMex.State;
 using Xunit;
 
 namespace PelviMex.Tests
@@ -210,6 +211,17 @@ namespace PelviMex.Tests
 			}
 		}
 
+		[Fact]
+		public void TheAgentInstallerDownloadStartsAgainAfterAnEarlierAttemptEnded()
+		{
+			// The in-process host's installer address has no listener: each download fails.
+			foreach (var manager in new[] {new SupportAssistAgentManager(), new SupportAssistAgentManager()})
+			{
+				fixture.Core.UISynchronization.Invoke(new DownloadInstallerAction(manager).Execute);
+				Assert.True(SpinWait.SpinUntil(() => manager.DownloadGuid != Guid.Empty && !manager.IsDownloading, 10000));
+			}
+		}
+
 		private static Dictionary<string, string> Torritix(string url)
 		{
 			return new Dictionary<string, string> {{"pcdroverrides:Customer", "torritix"}, {"agent.installer.url", url}, {"log.debug", "true"}};
@@ -307,6 +319,7 @@ namespace PelviMex.Tests
 			Assert.False(done.Start());
 			Assert.Equal(new object[] {42}, done.Seen);
 			Assert.Equal(new object[] {error}, failed.Seen);
+			Assert.False(failed.IsRunning);
 		}
 
 		[Fact]

@@ -106,9 +106,9 @@ namespace PelviMex.Tests
 
 			Assert.Equal("<x request_size=\"12\" url=\"u\" proxy=\"p\" bdid=\"b\"><response status=\"ok\" url=\"v\" time=\"5\"><errors>" +
 				"<error code=\"1\" string=\"x\" /><error code=\"2\" string=\"y\" /></errors></response></x>", Xml(w => SelfDispatchRequestData.WriteElementDetails(w, request)));
-			Assert.Equal("<x status=\"triggered\" startTime=\"1\" scriptName=\"s\" xml_version=\"3\" request_size=\"9\" bdid=\"b\">" +
+			Assert.Equal("<x status=\"triggered\" startTime=\"1\" endTime=\"2\" scriptName=\"s\" xml_version=\"3\" request_size=\"9\" bdid=\"b\">" +
 				"<failures><failed_test id=\"3\" /><failed_test id=\"5\" /></failures></x>", Xml(w => SelfDispatchTriggerData.WriteElementDetails(w, triggered)));
-			Assert.Equal("<x status=\"trigger_failed\" startTime=\"1\" scriptName=\"s\" xml_version=\"3\" request_size=\"9\" bdid=\"b\"><failures /></x>",
+			Assert.Equal("<x status=\"trigger_failed\" startTime=\"1\" endTime=\"2\" scriptName=\"s\" xml_version=\"3\" request_size=\"9\" bdid=\"b\"><failures /></x>",
 				Xml(w => SelfDispatchTriggerData.WriteElementDetails(w, tooLarge)));
 		}
 	}

@@ -34,8 +34,8 @@ namespace PelviMex.Data
         /// Enforces that only valid data is returned and updated
         public ICollection<KeyValuePair<string, object>> CollectionData
         {
-            // Returns the live inner list, not a copy, so callers see later changes.
-            get { return _collectionData; }
+            // Returns a copy taken under the lock, so later changes do not reach a caller's copy.
+            get { lock (_syncObject) { return new List<KeyValuePair<string, object>>(_collectionData); } }
             set
             {
                 // Assigning null is ignored. It neither clears the data nor notifies observers.

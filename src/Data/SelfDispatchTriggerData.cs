@@ -61,6 +61,7 @@ namespace PelviMex.Data
 			}
 			
 			writer.WriteAttributeString("startTime", data.ScriptStartUTCTime.ToString());
+			writer.WriteAttributeString("endTime", data.ScriptEndUTCTime.ToString());
 			writer.WriteAttributeString("scriptName", data.ScriptName);
 			writer.WriteAttributeString("xml_version", data.XmlVersion);
 			writer.WriteAttributeString("request_size", data.RequestSize.ToString());

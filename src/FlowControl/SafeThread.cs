@@ -130,6 +130,7 @@ namespace PelviMex.FlowControl
             {
                 // Exceptions from both the task and OnComplete arrive here. With no handler they
                 // go no further.
+                IsRunning = false;
                 if (OnError != null)
                 {
                     OnError(e);

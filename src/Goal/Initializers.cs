@@ -22,9 +22,9 @@ namespace PelviMex.Goal
 		/// </summary>
 		public void Subscribe (OnCompleteEventHandler onComplete)
 		{
-			// Fires on every enumeration finish, whatever the result, while IsAlreadyCompleted is
-			// true only when the state is Success.
-			MainController.Instance.EnumerationManager.OnEnumerationFinished += delegate (object a, EnumerationFinishedEventArgs b) {onComplete();};
+			// Fires on every enumeration finish, but completes only when the state is Success, as
+			// IsAlreadyCompleted does.
+			MainController.Instance.EnumerationManager.OnEnumerationFinished += delegate (object a, EnumerationFinishedEventArgs b) {if (IsAlreadyCompleted) onComplete();};
 		}
 
 		public bool IsAlreadyCompleted 

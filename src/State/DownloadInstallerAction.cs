@@ -40,9 +40,8 @@ namespace PelviMex.State
                 lock (WorkerLock)
                 {
 
-                    // Any earlier worker, finished or not, makes this call return without starting
-                    // another.
-                    if (_workerThread != null)
+                    // Only a worker still running makes this call return without starting another.
+                    if (_workerThread != null && _workerThread.IsAlive)
                     {
                         // worker thread already in progress
                         return;

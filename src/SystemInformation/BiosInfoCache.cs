@@ -36,10 +36,9 @@ namespace PelviMex.SystemInformation
 		
 		BiosInfoCache ()
 		{
-			// Listens for changes to t2_serial, but Update re-reads the t1_serial and t1_product
-			// values.
+			// Listens for changes to t1_serial and t1_product, the values Update re-reads.
 			PelviMex.Core.Instance.SystemInformation.Devices.RegisterForUpdatesToProperties("SMBIOS_Struct"
-			                                                                                , new List<string>{"t2_serial"}
+			                                                                                , new List<string>{"t1_serial", "t1_product"}
 			                                                                                , Update);
 		}
 		
