@@ -43,26 +43,39 @@ namespace PelviMex
                 }
             }
 
+            private AddOnInformationIsIgnoredChanged isIgnoredChanged;
+            private bool isIgnoredChangedHooked;
+
             public event AddOnInformationIsIgnoredChanged IsIgnoredChanged
             {
                 add 
                 {
+                    // The first add hooks one forwarder, which calls the handlers subscribed at
+                    // each change, so a removed handler is neither called nor kept.
+                    lock (this)
+                    {
+                        isIgnoredChanged += value;
+                        if (isIgnoredChangedHooked) { return; }
+                        isIgnoredChangedHooked = true;
+                    }
                     if (null != ignorableInstance) 
                     {
-                        // Handlers are wrapped in new anonymous delegates, so they cannot be
-                        // removed later; remove is left empty.
-                        ignorableInstance.IsIgnoredChanged += delegate (ITypeProvider typeProvider, bool wasIgnored) { value (); };
+                        ignorableInstance.IsIgnoredChanged += delegate (ITypeProvider typeProvider, bool wasIgnored) { isIgnoredChanged?.Invoke (); };
                     } 
                     else 
                     {
                         // Passing a callback both reads the flag and registers the handler; the
                         // read value is discarded here.
-                        DismissFlag.Get(puid.Id, delegate () { value (); });
+                        DismissFlag.Get(puid.Id, delegate () { isIgnoredChanged?.Invoke (); });
                     }
                 }
 
                 remove 
                 {
+                    lock (this)
+                    {
+                        isIgnoredChanged -= value;
+                    }
                 }
             }
 
@@ -75,17 +88,31 @@ namespace PelviMex
             }
         }
 
+        private AddOnInformationIsIgnoredChanged isAnyDismissedChanged;
+        private bool isAnyDismissedChangedHooked;
+
         public event AddOnInformationIsIgnoredChanged IsAnyDismissedChanged
         {
             add
             {
-                // Registers the handler through the same call that IsAnyDismissed uses with a null
-                // callback.
-                DismissFlag.AreAnyDismissed(delegate() { value (); });
+                lock (this)
+                {
+                    isAnyDismissedChanged += value;
+                    if (isAnyDismissedChangedHooked) { return; }
+                    isAnyDismissedChangedHooked = true;
+                }
+                // The first add registers one forwarder, through the same call that IsAnyDismissed
+                // uses with a null callback; it calls the handlers subscribed at each change, so a
+                // removed handler is neither called nor kept.
+                DismissFlag.AreAnyDismissed(delegate() { isAnyDismissedChanged?.Invoke (); });
             }
 
             remove
             {
+                lock (this)
+                {
+                    isAnyDismissedChanged -= value;
+                }
             }
         }
 

@@ -174,6 +174,7 @@ namespace PelviMex.Tests
 			var kept = StartTests.LoadedAddOn(core, "LoaderSwap.Kept");
 			var fixedAddOn = StartTests.LoadedAddOn(core, "LoaderSwap.Fixed");
 			var label = core.AddOnLoader.GetLoadedAddOnById(Id("LoaderSwap.Swapped")).ProvideType<ILabeled>();
+			var content = core.AddOnLoader.GetLoadedAddOnById(Id("LoaderSwap.Swapped")).ProvideType<IMutableContent>();
 			var told = false;
 			core.AddOnLoader.GetLoadedAddOnById(Id("LoaderSwap.Swapped")).ProvideType<IProxyAddOnReplacementNotifier>()
 				.SubscribeToReplacementNotification(() => told = true);
@@ -192,6 +193,7 @@ namespace PelviMex.Tests
 			}
 
 			Assert.Equal("LoaderSwap2", label.Label);
+			Assert.False(content.IsContentEmpty);
 			Assert.True(told);
 			Assert.True(StartTests.Field<bool>(swapped, "Disposed"));
 			Assert.Equal("2", core.AddOnLoader.GetAddOnVersionStringById(Id("LoaderSwap.Swapped")));

@@ -110,12 +110,16 @@ namespace PelviMex.Tests
 			{
 				var info = core.AddOnInformations.FindById<IViewableAddOnInformation>(id);
 				int changed = 0;
-				info.IsIgnoredChanged += () => changed++;
+				AddOnInformationIsIgnoredChanged handler = () => changed++;
+				info.IsIgnoredChanged += handler;
 				Assert.False(info.IsIgnored);
 
 				addOn.IsIgnored = true;
 
 				Assert.True(info.IsIgnored);
+				Assert.Equal(1, changed);
+				info.IsIgnoredChanged -= handler;
+				addOn.IsIgnored = false;
 				Assert.Equal(1, changed);
 				Assert.Throws<InvalidCastException>(() => core.AddOnInformations.FindById<IOtherAddOnInformation>(id));
 			}
@@ -126,20 +130,38 @@ namespace PelviMex.Tests
 		}
 
 		[Fact]
-		public void AnActionItemsProxyTellsOfItsIgnoredStateAndItIsNoNonAlertAddOn()
+		public void AnActionItemsProxyTellsOfItsIgnoredAndDeletedStatesAndItIsNoNonAlertAddOn()
 		{
 			const string id = "ServiceAddOn.ServiceActionItemAddOn";
-			var addOn = (IIgnoreable) StartTests.LoadedAddOn(core, id);
+			var addOn = (IActionItem) StartTests.LoadedAddOn(core, id);
 			var item = core.AddOnLoader.GetLoadedAddOnById(Id(id)).ProvideType<IActionItem>();
-			var changed = 0;
+			int changed = 0, deleted = 0;
 			item.IsIgnoredChanged += (sender, ignored) => changed++;
+			item.IsDeletedChanged += () => deleted++;
 
 			addOn.IsIgnored = !addOn.IsIgnored;
+			addOn.IsDeleted = !addOn.IsDeleted;
 
 			Assert.Equal(1, changed);
+			Assert.Equal(1, deleted);
 			var seen = LoaderTests.Seen(core, "NonAlertAddOn _ServiceAddOn_ServiceIgnoreableAddOn");
 			Assert.Contains("NonAlertAddOn _ServiceAddOn_ServiceIgnoreableAddOn", seen);
 			Assert.DoesNotContain("NonAlertAddOn _ServiceAddOn_ServiceActionItemAddOn", seen);
+		}
+
+		[Fact]
+		public void AWarrantyAddOnsProxyTellsOfItsChanges()
+		{
+			const string id = "ServiceAddOn.ServiceWarrantyAddOn";
+			StartTests.LoadedAddOn(core, id);
+			var warranty = core.AddOnLoader.GetLoadedAddOnById(Id(id)).ProvideType<IWarrantyInfo>();
+			int changed = 0, updated = 0;
+			warranty.OnChanged(() => changed++);
+
+			warranty.Update(() => updated++);
+
+			Assert.Equal(1, changed);
+			Assert.Equal(1, updated);
 		}
 
 		[Fact]
@@ -151,8 +173,9 @@ namespace PelviMex.Tests
 			infos.ResetIsDismissedOnAll();
 			var info = infos.FindById<IViewableAddOnInformation>(id);
 			int changed = 0, anyChanged = 0;
-			info.IsIgnoredChanged += () => changed++;
-			infos.IsAnyDismissedChanged += () => anyChanged++;
+			AddOnInformationIsIgnoredChanged handler = () => changed++, anyHandler = () => anyChanged++;
+			info.IsIgnoredChanged += handler;
+			infos.IsAnyDismissedChanged += anyHandler;
 			Assert.False(info.IsIgnored || infos.IsAnyDismissed);
 
 			DismissFlag.Set(id.Id, true);
@@ -160,6 +183,12 @@ namespace PelviMex.Tests
 			infos.ResetIsDismissedOnAll();
 
 			Assert.False(info.IsIgnored || infos.IsAnyDismissed);
+			Assert.Equal(2, changed);
+			Assert.Equal(2, anyChanged);
+			info.IsIgnoredChanged -= handler;
+			infos.IsAnyDismissedChanged -= anyHandler;
+			DismissFlag.Set(id.Id, true);
+			infos.ResetIsDismissedOnAll();
 			Assert.Equal(2, changed);
 			Assert.Equal(2, anyChanged);
 			var first = info.FirstLoadedTime;

@@ -154,11 +154,15 @@ namespace PelviMex.AddOn.Adapter
             if (adapter == null && typeof(IProxyAddOnReplacementNotifier).Equals(typeof(T)))
             {
                 // Need to handle this separately because it is located in a different assembly, which would create a circular reference.
-                adapter = new ProxiedProxyAddOnReplacementNotifier() as T;
-                // Add throws if the key already exists, so this relies on GetOrCreateType
-                // returning the cached notifier on later calls; this write is not under the lock
-                // taken in UpdateAdapter.
-                adapters.Add(typeof(IProxyAddOnReplacementNotifier), adapter);
+                // Under the lock taken in UpdateAdapter, a notifier that another caller cached
+                // meanwhile is returned rather than added a second time.
+                lock (this)
+                {
+                    object cached;
+                    if (adapters.TryGetValue(typeof(IProxyAddOnReplacementNotifier), out cached)) { return cached as T; }
+                    adapter = new ProxiedProxyAddOnReplacementNotifier() as T;
+                    adapters.Add(typeof(IProxyAddOnReplacementNotifier), adapter);
+                }
             }
             return adapter;
         }

@@ -30,12 +30,21 @@ namespace PelviMex.AddOn.Adapter {
 			} // SubscribeStatusChanged()
 
 			private void RemoveSubscribeDeletedChanged(IActionItem implementation) {
-				implementation.IsDeletedChanged -= IsDeletedChanged;
+				implementation.IsDeletedChanged -= CheckIfIsDeletedHasChanged;
 			} // RemoveSubscribeDeletedChanged()
 
 			private void SubscribeDeletedChanged(IActionItem implementation) {
-				implementation.IsDeletedChanged += IsDeletedChanged;
+				implementation.IsDeletedChanged += CheckIfIsDeletedHasChanged;
 			} // SubscribeDeletedChanged()
+
+			private void CheckIfIsDeletedHasChanged() {
+				if (IsDeletedChanged == null) { return; }
+				lock (this) {
+					var isDeletedChanged = IsDeletedChanged;
+					if (isDeletedChanged == null) { return; }
+					isDeletedChanged();
+				}
+			}
 
 		#endregion // Subscribe / Unsubscribe methods
 
@@ -48,10 +57,11 @@ namespace PelviMex.AddOn.Adapter {
 			private void CheckIfStatusChanged(ITypeProvider addOn, ActionItemStatus status) {
 				if (StatusChanged == null) { return; }
 				lock (this) {
-					if (StatusChanged == null) { return; }
+					var statusChanged = StatusChanged;
+					if (statusChanged == null) { return; }
 					// The sender is handed on as the proxy for its adapter, so listeners see
 					// proxies rather than the raw add-on.
-					StatusChanged(ProxiedAddOnAdapterFactory.GetProxy(TypeIsIdentityAdapterFactory.GetAdapter(addOn)), status);
+					statusChanged(ProxiedAddOnAdapterFactory.GetProxy(TypeIsIdentityAdapterFactory.GetAdapter(addOn)), status);
 				}
 			}
 
@@ -66,8 +76,9 @@ namespace PelviMex.AddOn.Adapter {
 			private void CheckIfIsIgnoredHasChanged(ITypeProvider addOn, bool isIgnored) {
 				if (IsIgnoredChanged == null) { return; }
 				lock (this) {
-					if (IsIgnoredChanged == null) { return; }
-					IsIgnoredChanged(ProxiedAddOnAdapterFactory.GetProxy(TypeIsIdentityAdapterFactory.GetAdapter(addOn)), isIgnored);
+					var isIgnoredChanged = IsIgnoredChanged;
+					if (isIgnoredChanged == null) { return; }
+					isIgnoredChanged(ProxiedAddOnAdapterFactory.GetProxy(TypeIsIdentityAdapterFactory.GetAdapter(addOn)), isIgnored);
 				}
 			}
 

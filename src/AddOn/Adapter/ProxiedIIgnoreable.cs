@@ -26,12 +26,13 @@ namespace PelviMex.AddOn.Adapter
             }
             lock (this)
             {
-                if (IsIgnoredChanged == null)
+                var isIgnoredChanged = IsIgnoredChanged;
+                if (isIgnoredChanged == null)
                 {
                     return;
                 }
                 // The sender is wrapped as a proxy before listeners see it.
-                IsIgnoredChanged(ProxiedAddOnAdapterFactory.GetProxy(TypeIsIdentityAdapterFactory.GetAdapter(addOn)), isIgnored);
+                isIgnoredChanged(ProxiedAddOnAdapterFactory.GetProxy(TypeIsIdentityAdapterFactory.GetAdapter(addOn)), isIgnored);
             }
         }
 

@@ -19,11 +19,12 @@ namespace PelviMex.AddOn.Adapter {
 		}
 
 		/// <summary>
-		/// The new implementation gets fresh handlers; handlers on the old one are not removed, so
-		/// both can raise events here.
+		/// The new implementation gets fresh handlers; the old one's message handlers stay but pass
+		/// nothing on once it is no longer the implementation, and its count handler is removed.
 		/// </summary>
 		private void UpdateImplementation(IMessageManager implementation) {
 			lock (this) {
+				Implementation.NewMessageCountChanged -= CheckIfNewMessageCountChanged;
 				base.UpdateImplementation(implementation);
 				SubscribeToEvents(implementation);
 			}
@@ -31,24 +32,27 @@ namespace PelviMex.AddOn.Adapter {
 
 		private void SubscribeToEvents(IMessageManager implementation) {
 			implementation.MessagesAdded += wrapper => {
-				if (MessagesAdded == null) { return; }
+				if (MessagesAdded == null || implementation != Implementation) { return; }
 				lock (this) {
-					if (MessagesAdded == null) { return; }
-					MessagesAdded(wrapper);
+					var messagesAdded = MessagesAdded;
+					if (messagesAdded == null) { return; }
+					messagesAdded(wrapper);
 				}
 			};
 			implementation.VisibleMessagesAdded += wrapper => {
-				if (VisibleMessagesAdded == null) { return; }
+				if (VisibleMessagesAdded == null || implementation != Implementation) { return; }
 				lock (this) {
-					if (VisibleMessagesAdded == null) { return; }
-					VisibleMessagesAdded(wrapper);
+					var visibleMessagesAdded = VisibleMessagesAdded;
+					if (visibleMessagesAdded == null) { return; }
+					visibleMessagesAdded(wrapper);
 				}
 			};
 			implementation.MessagesRemoved += wrapper => {
-				if (MessagesRemoved == null) { return; }
+				if (MessagesRemoved == null || implementation != Implementation) { return; }
 				lock (this) {
-					if (MessagesRemoved == null) { return; }
-					MessagesRemoved(wrapper);
+					var messagesRemoved = MessagesRemoved;
+					if (messagesRemoved == null) { return; }
+					messagesRemoved(wrapper);
 				}
 			};
 			implementation.NewMessageCountChanged += CheckIfNewMessageCountChanged;
@@ -57,8 +61,9 @@ namespace PelviMex.AddOn.Adapter {
 		private void CheckIfNewMessageCountChanged() {
 			if (NewMessageCountChanged == null) { return; }
 			lock (this) {
-				if (NewMessageCountChanged == null) { return; }
-				NewMessageCountChanged();
+				var newMessageCountChanged = NewMessageCountChanged;
+				if (newMessageCountChanged == null) { return; }
+				newMessageCountChanged();
 			}
 		}
 

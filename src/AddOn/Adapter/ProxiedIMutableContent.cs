@@ -15,8 +15,9 @@ namespace PelviMex.AddOn.Adapter {
 		private void CheckIfContentChanged() {
 			if (ContentChanged == null) { return; }
 			lock (this) {
-				if (ContentChanged == null) { return; }
-				ContentChanged();
+				var contentChanged = ContentChanged;
+				if (contentChanged == null) { return; }
+				contentChanged();
 			}
 		}
 
@@ -25,13 +26,14 @@ namespace PelviMex.AddOn.Adapter {
 		}
 
 		/// <summary>
-		/// Takes the new object as it comes without unwrapping a type provider; the old
-		/// implementation keeps its handler on this proxy.
+		/// The handler moves from the old implementation to the new one, which the base takes
+		/// from a type provider.
 		/// </summary>
 		void IProxy.UpdateImplementation(object implementation) {
 			lock(this) {
+				Implementation.ContentChanged -= CheckIfContentChanged;
 				UpdateImplementation(implementation);
-				SubscribeContentChanged(implementation as IMutableContent);
+				SubscribeContentChanged(Implementation);
 			}
 		} // UpdateImplementation()
 

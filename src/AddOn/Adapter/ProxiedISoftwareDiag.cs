@@ -39,17 +39,18 @@ namespace PelviMex.AddOn.Adapter  {
 
 			private void SubscribeToEvents(ISoftwareDiag implementation) {
 				implementation.RunStateChanged += wrapper => {
-					if (RunStateChanged == null) { return; }
+					if (RunStateChanged == null || implementation != Implementation) { return; }
 					lock (this) {
-						if (RunStateChanged == null) { return; }
-						RunStateChanged(wrapper);
+						var runStateChanged = RunStateChanged;
+						if (runStateChanged == null) { return; }
+						runStateChanged(wrapper);
 					}
 				};
 			}
 
 			/// <summary>
-			/// The old implementation keeps its handler, so it can still raise run state through
-			/// this proxy after the swap.
+			/// The old implementation keeps its handler, but that passes nothing on once it is no
+			/// longer the implementation.
 			/// </summary>
 			protected void UpdateImplementation(ISoftwareDiag implementation) {
 				lock(this) {

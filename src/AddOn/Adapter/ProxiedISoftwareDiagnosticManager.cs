@@ -60,16 +60,18 @@ namespace PelviMex.AddOn.Adapter {
 				implementation.RunStateChanged += wrapper => {
 					if (RunStateChanged == null) { return; }
 					lock (this) {
-						if (RunStateChanged == null) { return; }
-						RunStateChanged(wrapper);
+						var runStateChanged = RunStateChanged;
+						if (runStateChanged == null) { return; }
+						runStateChanged(wrapper);
 					}
 				};
 
 				implementation.DiagAdded += wrapper => {
 					if(DiagAdded == null) { return; }
 					lock(this) {
-						if(DiagAdded == null) { return; }
-						DiagAdded(wrapper);
+						var diagAdded = DiagAdded;
+						if(diagAdded == null) { return; }
+						diagAdded(wrapper);
 					}
 				};
 			}

@@ -46,6 +46,7 @@ namespace PelviMex.AddOn.Adapter {
 					foreach (var child in Children) {
 						parent.AddChild(child);
 					}
+					Implementation.ChildrenChanged -= CheckIfChildrenChanged;
 					UpdateImplementation(implementation);
 					SubscribeToChildrenChanged(parent);
 				}
@@ -58,8 +59,9 @@ namespace PelviMex.AddOn.Adapter {
 			private void CheckIfChildrenChanged() {
 				if (ChildrenChanged == null) { return; }
 				lock (this) {
-					if (ChildrenChanged == null) { return; }
-					ChildrenChanged();
+					var childrenChanged = ChildrenChanged;
+					if (childrenChanged == null) { return; }
+					childrenChanged();
 				}
 			}
 

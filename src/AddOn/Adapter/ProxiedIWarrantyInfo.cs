@@ -8,7 +8,9 @@ namespace PelviMex.AddOn.Adapter {
 	/// </summary>
 	internal class ProxiedIWarrantyInfo : ProxiedInterface<IWarrantyInfo>, IWarrantyInfo, IProxy {
 
-		public ProxiedIWarrantyInfo(IWarrantyInfo implementation) : base(implementation) {}
+		public ProxiedIWarrantyInfo(IWarrantyInfo implementation) : base(implementation) {
+			implementation.OnChanged(ImplementationFiredOnChange);
+		}
 
 		public DateTime EndDate { get { return Implementation.EndDate; } }
 
@@ -43,7 +45,7 @@ namespace PelviMex.AddOn.Adapter {
 		/// Runs every callback in the order they were registered; the list is not locked.
 		/// </summary>
 		private void ImplementationFiredOnChange() {
-			foreach (var onChange in changedDelegates) {
+			foreach (var onChange in changedDelegates.ToArray()) {
 				onChange();
 			}
 		}

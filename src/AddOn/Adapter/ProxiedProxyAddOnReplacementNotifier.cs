@@ -33,7 +33,7 @@ namespace PelviMex.AddOn.Adapter {
 		/// </summary>
 		void IProxy.UpdateImplementation(object implementation) {
 			lock(subscribers) {
-				foreach (ExecuteOperationDelegate subscriber in subscribers) {
+				foreach (ExecuteOperationDelegate subscriber in subscribers.ToArray()) {
 					subscriber();
 				}
 			}

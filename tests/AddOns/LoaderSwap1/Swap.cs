@@ -7,9 +7,15 @@ namespace LoaderSwap
 	/// Built twice (LoaderSwap1.dll, LoaderSwap2.dll with V2) for loading later from TestAddOns/:
 	/// Swapped's version rises, Kept's falls, Fixed's rises but it is not proxied.
 	/// </summary>
-	public abstract class Base : TestAddOns.PlainAddOn, ILabeled
+	public abstract class Base : TestAddOns.PlainAddOn, ILabeled, IMutableContent
 	{
 		public bool Disposed;
+		public event System.Action ContentChanged;
+
+		public bool IsContentEmpty
+		{
+			get { return Label == "LoaderSwap1"; }
+		}
 
 		public string Label
 		{

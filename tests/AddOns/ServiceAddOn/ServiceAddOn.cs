@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using PelviMex;
 using PelviMex.AddOn;
 
@@ -36,13 +38,37 @@ namespace ServiceAddOn
 		public string Reason { get { return ""; } }
 		public event ActionItemStatusChangedEventHandler StatusChanged;
 		public void ReEvaluateStatus() { }
-		public bool IsDeleted { get; set; }
+		bool deleted;
+		public bool IsDeleted
+		{
+			get { return deleted; }
+			set { deleted = value; if (IsDeletedChanged != null) IsDeletedChanged(); }
+		}
 		public event ExecuteOperationDelegate IsDeletedChanged;
 		public bool IsDeletable { get; set; }
 		public bool OmitFromLayout { get { return true; } }
 		public void AddHeaderToContainer(IViewContainer viewContainer) { }
 		public void AddBodyToContainer(IViewContainer viewContainer) { }
 		public void OnViewableChanged(IViewContainer viewContainer, bool isViewable) { }
+	}
+
+	/// <summary>
+	/// A warranty add-on whose update tells of a change.
+	/// </summary>
+	[Singleton]
+	[Dependencies(typeof(ApplicationInitialized))]
+	public class ServiceWarrantyAddOn : ServicePlainAddOn, IWarrantyInfo
+	{
+		readonly List<ExecuteOperationDelegate> changed = new List<ExecuteOperationDelegate>();
+		public DateTime EndDate { get { return DateTime.MaxValue; } }
+		public DateTime LastCheckDate { get { return DateTime.MinValue; } }
+		public bool HasCachedWarranty { get { return false; } }
+		public bool HasExpired { get { return false; } }
+		public void SetGuid(string machineId) { }
+		public DateTime StartDate { get { return DateTime.MinValue; } }
+		public void Update(ExecuteOperationDelegate onUpdate) { changed.ForEach(onChange => onChange()); onUpdate(); }
+		public void OnChanged(ExecuteOperationDelegate onChange) { changed.Add(onChange); }
+		public IEnumerable<IWarrantyEntitlement> Entitlements { get { return new IWarrantyEntitlement[0]; } }
 	}
 
 	/// <summary>
