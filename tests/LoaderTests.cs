@@ -200,6 +200,7 @@ namespace PelviMex.Tests
 			var refused = StartTests.LoadedAddOn(core, "LoaderSwap.Refused");
 			var watching = StartTests.LoadedAddOn(core, "LoaderSwap.Watching");
 			var label = core.AddOnLoader.GetLoadedAddOnById(Id("LoaderSwap.Swapped")).ProvideType<ILabeled>();
+			var content = core.AddOnLoader.GetLoadedAddOnById(Id("LoaderSwap.Swapped")).ProvideType<IMutableContent>();
 			var told = false;
 			core.AddOnLoader.GetLoadedAddOnById(Id("LoaderSwap.Swapped")).ProvideType<IProxyAddOnReplacementNotifier>()
 				.SubscribeToReplacementNotification(() => told = true);
@@ -218,6 +219,7 @@ namespace PelviMex.Tests
 			}
 
 			Assert.Equal("LoaderSwap2", label.Label);
+			Assert.False(content.IsContentEmpty);
 			Assert.True(told);
 			Assert.True(StartTests.Field<bool>(swapped, "Disposed"));
 			Assert.Equal("2", core.AddOnLoader.GetAddOnVersionStringById(Id("LoaderSwap.Swapped")));

@@ -8,9 +8,15 @@ namespace LoaderSwap
 	/// Swapped's version rises, Kept's falls, Fixed's rises but it is not proxied; Refused's and
 	/// Watching's rise, but their V2 refuses its host or observes.
 	/// </summary>
-	public abstract class Base : TestAddOns.PlainAddOn, ILabeled
+	public abstract class Base : TestAddOns.PlainAddOn, ILabeled, IMutableContent
 	{
 		public bool Disposed;
+		public event System.Action ContentChanged;
+
+		public bool IsContentEmpty
+		{
+			get { return Label == "LoaderSwap1"; }
+		}
 
 		public string Label
 		{
