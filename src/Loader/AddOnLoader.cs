@@ -351,7 +351,7 @@ namespace PelviMex.Loader
                                 lock( addOnsDependentOnGoal ) {
                                     foreach( IGoal incompleteGoal in incompleteGoals ) {
                                         singletonAddOnInfo.IncompleteGoalsDependentOn.Add( incompleteGoal );
-                                        HandleIncomleteGoalForAddOn( incompleteGoal, singletonAddOnInfo, null );
+                                        HandleIncompleteGoalForAddOn( incompleteGoal, singletonAddOnInfo, null );
                                     }
                                 }
                             } else {
@@ -406,8 +406,8 @@ namespace PelviMex.Loader
         /// <param name="goal">Uncompleted Goal.</param>
         /// <param name="singletonAddOnInfo">SingletonAddOnInfo that has the unsatisfied goal.</param>
         /// <param name="addOnLoadedHandler">Handler deferred until the addon is loaded; may be null.</param>
-        private void HandleIncomleteGoalForAddOn(IGoal goal, SingletonAddOnInfo singletonAddOnInfo,
-                                                 AddOnLoadedEventHandler addOnLoadedHandler) {
+        private void HandleIncompleteGoalForAddOn(IGoal goal, SingletonAddOnInfo singletonAddOnInfo,
+                                                  AddOnLoadedEventHandler addOnLoadedHandler) {
             if( addOnLoadedHandler != null ) {
                 singletonAddOnInfo.DeferLoadedEvent( addOnLoadedHandler );
             }
@@ -1028,7 +1028,7 @@ namespace PelviMex.Loader
                 lock( addOnsDependentOnGoal ) {
                     foreach( IGoal incompleteDependedUponGoal in incompleteDependedUponGoals ) {
                         singletonAddOnInfo.IncompleteGoalsDependentOn.Add( incompleteDependedUponGoal );
-                        HandleIncomleteGoalForAddOn( incompleteDependedUponGoal, singletonAddOnInfo, null );
+                        HandleIncompleteGoalForAddOn( incompleteDependedUponGoal, singletonAddOnInfo, null );
                     }
                 }
                 return;
