@@ -27,7 +27,7 @@ namespace PelviMex.Loader
         // active threads, and keep each thread's wait/cpu time at a higher duty cycle for the sake of efficiency/performance.
         // Someday this may be prudent to put into some configuration options for the application; but it is exceedingly
         // unlikely that a concrete reason for using "false" in a buildable configuration will emerge.
-        private readonly bool useThreadPoolForInovkingDeferredOnGoalCompleteds = true;
+        private readonly bool useThreadPoolForInvokingDeferredOnGoalCompleteds = true;
         private readonly bool useThreadPoolForOnCompletedForLoop;
 
         private readonly Dictionary<IGoal, List<SingletonAddOnInfo>> addOnsDependentOnGoal =
@@ -576,7 +576,7 @@ namespace PelviMex.Loader
                         // The deferred calls run on a pool thread while this method still holds
                         // the add-on info's lock, so they must not wait on work that needs that
                         // lock on this thread.
-                        if (useThreadPoolForInovkingDeferredOnGoalCompleteds) ThreadPool.QueueUserWorkItem(deferredInvocations);
+                        if (useThreadPoolForInvokingDeferredOnGoalCompleteds) ThreadPool.QueueUserWorkItem(deferredInvocations);
                         else deferredInvocations.Invoke(null);
                     }
                 }
