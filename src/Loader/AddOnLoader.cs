@@ -52,8 +52,8 @@ namespace PelviMex.Loader
         /// </summary>
         private bool TryCreateSingletonInstance(SingletonAddOnInfo singletonAddOnInfo) {
             Type addonType = singletonAddOnInfo.Type;
-            ConstructorInfo padonConstructor = addonType.GetConstructor(new Type[0]);
-            if( padonConstructor == null ) {
+            ConstructorInfo addonConstructor = addonType.GetConstructor(new Type[0]);
+            if( addonConstructor == null ) {
                 Log.Error( "The addon ConstructorInfo was null" );
                 return false;
             }
@@ -65,10 +65,10 @@ namespace PelviMex.Loader
             // propagate to the caller.
             if( ( addonType.GetCustomAttributes( typeof(CreateOnUIThreadAttribute), false ).Length != 0 ) &&
                 Core.Instance.UISynchronization.IsCurrentThreadNotTheUIThread ) {
-                Core.Instance.UISynchronization.Invoke( () => { instance = padonConstructor.Invoke( null ); } );
+                Core.Instance.UISynchronization.Invoke( () => { instance = addonConstructor.Invoke( null ); } );
             } else {
                 try {
-                    instance = padonConstructor.Invoke( null );
+                    instance = addonConstructor.Invoke( null );
                 }
                 catch( Exception x ) {
                     Log.Error( "AddOn instance construction failed for " +
