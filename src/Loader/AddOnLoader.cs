@@ -961,36 +961,36 @@ namespace PelviMex.Loader
         /// mode. Otherwise the global event, the deferred observers, the handler and OnAfterLoaded
         /// run in that order.
         /// </summary>
-        private void ProcessSingletonObservationMode(SingletonAddOnInfo newSingeltonAddOnInfo,
+        private void ProcessSingletonObservationMode(SingletonAddOnInfo newSingletonAddOnInfo,
                                                      AddOnLoadedEventHandler addOnLoadedHandler) {
-            ISingleton singleton = newSingeltonAddOnInfo.Instance;
+            ISingleton singleton = newSingletonAddOnInfo.Instance;
             AssertLogThrow( singleton == null, "Addon Instance is unexpectedly null in ProcessSingletonObservationMode" );
 			
-            newSingeltonAddOnInfo.ObservationMode = singleton.ObservationMode;
+            newSingletonAddOnInfo.ObservationMode = singleton.ObservationMode;
 			
             // We block the viewcontainer from becoming visible when an addon is in observation mode.
-            if (newSingeltonAddOnInfo.ObservationMode) {
-                newSingeltonAddOnInfo.DeferLoadedEvent(addOnLoadedHandler);
+            if (newSingletonAddOnInfo.ObservationMode) {
+                newSingletonAddOnInfo.DeferLoadedEvent(addOnLoadedHandler);
                 return;
             }
             if( AddOnLoaded != null ) {
-                AddOnLoaded( newSingeltonAddOnInfo.InstanceExternal );
+                AddOnLoaded( newSingletonAddOnInfo.InstanceExternal );
             }
-            if( newSingeltonAddOnInfo.DeferredLoadingObservers != null ) {
-                List<AddOnLoadedEventHandler> deferredLoadingObservers = newSingeltonAddOnInfo.DeferredLoadingObservers;
+            if( newSingletonAddOnInfo.DeferredLoadingObservers != null ) {
+                List<AddOnLoadedEventHandler> deferredLoadingObservers = newSingletonAddOnInfo.DeferredLoadingObservers;
                 // The deferred list is cleared so a later trip through observation mode does not
                 // notify the same observers twice.
-                newSingeltonAddOnInfo.DeferredLoadingObservers = null; // be sure to remove the list for the next time in case of any observation mode switcheroo's.
+                newSingletonAddOnInfo.DeferredLoadingObservers = null; // be sure to remove the list for the next time in case of any observation mode switcheroo's.
 
                 foreach( AddOnLoadedEventHandler deferredLoadingObserver in deferredLoadingObservers ) {
-                    deferredLoadingObserver( newSingeltonAddOnInfo.InstanceExternal );
+                    deferredLoadingObserver( newSingletonAddOnInfo.InstanceExternal );
                 }
             }
             if( addOnLoadedHandler != null ) {
-                addOnLoadedHandler( newSingeltonAddOnInfo.InstanceExternal );
+                addOnLoadedHandler( newSingletonAddOnInfo.InstanceExternal );
             }
 
-            ProcessSingletonLoadingEventsTrigger<ISingleton>( newSingeltonAddOnInfo, "OnAfterLoaded", null );
+            ProcessSingletonLoadingEventsTrigger<ISingleton>( newSingletonAddOnInfo, "OnAfterLoaded", null );
         }
 
         private void ProcessSingletonLoadingEventsTrigger<I>(SingletonAddOnInfo singletonAddOnInfo,
