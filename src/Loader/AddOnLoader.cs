@@ -273,8 +273,7 @@ namespace PelviMex.Loader
                         }
 
                         if( singletonAddOnInfo != null ) {
-                            var localAddOnInfo = singletonAddOnInfo;
-                            lock( localAddOnInfo ) {
+                            lock( singletonAddOnInfo ) {
                                 if( VersionRulesAllowProxying( version, singletonAddOnInfo.Version ) ) {
                                     singletonAddOnInfo.UpdateMetadata(
                                         assemblyInfo, type,
@@ -725,8 +724,7 @@ namespace PelviMex.Loader
                 }
             }
             foreach (LogicalCategoryInfo localLogicalCategoryInfo in localLogicalCategoryInfos) {
-                LogicalCategoryInfo lci = localLogicalCategoryInfo;
-                lock (lci) {
+                lock (localLogicalCategoryInfo) {
                     // The handler is also stored on the category, so add-ons that join the
                     // category later get it deferred as well.
                     localLogicalCategoryInfo.AddAddOnLoadedHandler(addOnLoadedHandler);

@@ -106,8 +106,7 @@ namespace PelviMex.Loader
         // Like AssemblyLoader.LoadProtectedAssemblyFromFile, but without any certificate verification.
         internal static Assembly LoadDllAndReleaseHandle(string assemblyPath)
         {
-            Assembly assembly = Assembly.Load(LoadFileAsByteArray(assemblyPath));
-            return assembly;
+            return Assembly.Load(LoadFileAsByteArray(assemblyPath));
         }
 
         // Return the contents of the file as raw bytes instead of the framework actually opening the file, so that we release access

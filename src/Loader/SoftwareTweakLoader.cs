@@ -121,8 +121,7 @@ namespace PelviMex.Loader
                         }
                     }
 
-                    IEnumerable<string> dlls = filesUpdated;
-                    AssemblyLoader.LoadAssembliesFromAssemblyLocationWithoutCaching(OnAssemblyLoaded, Location, dlls);
+                    AssemblyLoader.LoadAssembliesFromAssemblyLocationWithoutCaching(OnAssemblyLoaded, Location, filesUpdated);
                 }
             }
             catch (Exception ex)

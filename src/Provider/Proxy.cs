@@ -25,8 +25,7 @@ namespace PelviMex.Provider
 			if (knownWrapper != null) {
 				return knownWrapper;
 			}
-			var wrappedAgain = ProxiedAddOnAdapterFactory.GetProxy(wrapperProvider);
-			return wrappedAgain;
+			return ProxiedAddOnAdapterFactory.GetProxy(wrapperProvider);
 		}
 	}
 }
