@@ -223,8 +223,7 @@ namespace PelviMex.Loader
             AssemblyLocation assemblyLocation,
             IEnumerable<string> assemblyNames)
         {
-            string assemblyDirectory;
-            assemblyDirectory = addOnDirectories[assemblyLocation];
+            string assemblyDirectory = addOnDirectories[assemblyLocation];
 
             foreach (string assemblyName in assemblyNames)
             {
@@ -284,8 +283,7 @@ namespace PelviMex.Loader
             AssemblyLocation assemblyLocation,
             IEnumerable<string> assemblyNames)
         {
-            string assemblyDirectory;
-            assemblyDirectory = addOnDirectories[assemblyLocation];
+            string assemblyDirectory = addOnDirectories[assemblyLocation];
 
             foreach (string assemblyName in assemblyNames)
             {
@@ -320,8 +318,7 @@ namespace PelviMex.Loader
 
         internal static void LoadAssembliesFromAssemblyLocationWithoutCaching(OnAssemblyDelegateWithPath onAssemblyLoaded, AssemblyLocation assemblyLocation, IEnumerable<string> assemblyNames, AssemblyLoadingSignatureProtection protection = AssemblyLoadingSignatureProtection.Protected)
         {
-            string assemblyDirectory;
-            assemblyDirectory = addOnDirectories[assemblyLocation];
+            string assemblyDirectory = addOnDirectories[assemblyLocation];
 
             foreach (string assemblyName in assemblyNames)
             {
