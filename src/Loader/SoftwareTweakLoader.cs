@@ -35,22 +35,22 @@ namespace PelviMex.Loader
             }
         }
 
-        private void OnAssemblyLoaded(AssemblyLoader.AssemblyInfo assemblyInfo, string AssemblyPath)
+        private void OnAssemblyLoaded(AssemblyLoader.AssemblyInfo assemblyInfo, string assemblyPath)
         {
-            string assemblyPathFileName = Path.GetFileName(AssemblyPath);
+            string assemblyPathFileName = Path.GetFileName(assemblyPath);
             if (assemblyPathFileName == null)
             {
-                Log.Error("AssemblyPath filename is null: " + AssemblyPath);
+                Log.Error("AssemblyPath filename is null: " + assemblyPath);
                 return;
             }
 
-            if (!AssemblyLoader.AssemblyHasValidCertificate(AssemblyPath))
+            if (!AssemblyLoader.AssemblyHasValidCertificate(assemblyPath))
             {
-                Log.Error("Failed to load '" + AssemblyPath + "'.");
+                Log.Error("Failed to load '" + assemblyPath + "'.");
                 return;
             }
 
-            LoadedAssemblyVersions[assemblyPathFileName] = AssemblyName.GetAssemblyName(AssemblyPath).Version;
+            LoadedAssemblyVersions[assemblyPathFileName] = AssemblyName.GetAssemblyName(assemblyPath).Version;
 
             List<Type> tweaks = assemblyInfo.Assembly.GetExportedTypes()
                 .Where(t => !t.IsInterface && !t.IsAbstract)
