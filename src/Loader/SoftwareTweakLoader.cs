@@ -13,9 +13,9 @@ namespace PelviMex.Loader
         private static readonly ILog Log = Core.Instance.GetLogger(typeof(SoftwareTweakLoader));
         private FileSystemWatcher watcher;
 
-        private readonly Dictionary<string, PelviMex.ISoftwareTweak> _tweaks =
-            new Dictionary<string, PelviMex.ISoftwareTweak>();
-        public Dictionary<string, PelviMex.ISoftwareTweak> Tweaks
+        private readonly Dictionary<string, ISoftwareTweak> _tweaks =
+            new Dictionary<string, ISoftwareTweak>();
+        public Dictionary<string, ISoftwareTweak> Tweaks
         {
             get { return _tweaks; }
         }
@@ -54,7 +54,7 @@ namespace PelviMex.Loader
 
             List<Type> tweaks = assemblyInfo.Assembly.GetExportedTypes()
                 .Where(t => !t.IsInterface && !t.IsAbstract)
-                .Where(t => typeof(PelviMex.ISoftwareTweak).IsAssignableFrom(t)).ToList();
+                .Where(t => typeof(ISoftwareTweak).IsAssignableFrom(t)).ToList();
             tweaks.ForEach(t =>
             {
                 ISoftwareTweak tweak = Activator.CreateInstance(t) as ISoftwareTweak;
