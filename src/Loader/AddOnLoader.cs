@@ -27,7 +27,7 @@ namespace PelviMex.Loader
         // active threads, and keep each thread's wait/cpu time at a higher duty cycle for the sake of efficiency/performance.
         // Someday this may be prudent to put into some configuration options for the application; but it is exceedingly
         // unlikely that a concrete reason for using "false" in a buildable configuration will emerge.
-        private readonly bool useThreadPoolForInovkingDeferredOnGoalCompleteds = true;
+        private readonly bool useThreadPoolForInvokingDeferredOnGoalCompleteds = true;
         private readonly bool useThreadPoolForOnCompletedForLoop;
 
         private readonly Dictionary<IGoal, List<SingletonAddOnInfo>> addOnsDependentOnGoal =
@@ -52,8 +52,8 @@ namespace PelviMex.Loader
         /// </summary>
         private bool TryCreateSingletonInstance(SingletonAddOnInfo singletonAddOnInfo) {
             Type addonType = singletonAddOnInfo.Type;
-            ConstructorInfo padonConstructor = addonType.GetConstructor(new Type[0]);
-            if( padonConstructor == null ) {
+            ConstructorInfo addonConstructor = addonType.GetConstructor(new Type[0]);
+            if( addonConstructor == null ) {
                 Log.Error( "The addon ConstructorInfo was null" );
                 return false;
             }
@@ -65,10 +65,10 @@ namespace PelviMex.Loader
             // propagate to the caller.
             if( ( addonType.GetCustomAttributes( typeof(CreateOnUIThreadAttribute), false ).Length != 0 ) &&
                 Core.Instance.UISynchronization.IsCurrentThreadNotTheUIThread ) {
-                Core.Instance.UISynchronization.Invoke( () => { instance = padonConstructor.Invoke( null ); } );
+                Core.Instance.UISynchronization.Invoke( () => { instance = addonConstructor.Invoke( null ); } );
             } else {
                 try {
-                    instance = padonConstructor.Invoke( null );
+                    instance = addonConstructor.Invoke( null );
                 }
                 catch( Exception x ) {
                     Log.Error( "AddOn instance construction failed for " +
@@ -273,8 +273,7 @@ namespace PelviMex.Loader
                         }
 
                         if( singletonAddOnInfo != null ) {
-                            var localAddOnInfo = singletonAddOnInfo;
-                            lock( localAddOnInfo ) {
+                            lock( singletonAddOnInfo ) {
                                 if( VersionRulesAllowProxying( version, singletonAddOnInfo.Version ) ) {
                                     singletonAddOnInfo.UpdateMetadata(
                                         assemblyInfo, type,
@@ -351,7 +350,7 @@ namespace PelviMex.Loader
                                 lock( addOnsDependentOnGoal ) {
                                     foreach( IGoal incompleteGoal in incompleteGoals ) {
                                         singletonAddOnInfo.IncompleteGoalsDependentOn.Add( incompleteGoal );
-                                        HandleIncomleteGoalForAddOn( incompleteGoal, singletonAddOnInfo, null );
+                                        HandleIncompleteGoalForAddOn( incompleteGoal, singletonAddOnInfo, null );
                                     }
                                 }
                             } else {
@@ -406,8 +405,8 @@ namespace PelviMex.Loader
         /// <param name="goal">Uncompleted Goal.</param>
         /// <param name="singletonAddOnInfo">SingletonAddOnInfo that has the unsatisfied goal.</param>
         /// <param name="addOnLoadedHandler">Handler deferred until the addon is loaded; may be null.</param>
-        private void HandleIncomleteGoalForAddOn(IGoal goal, SingletonAddOnInfo singletonAddOnInfo,
-                                                 AddOnLoadedEventHandler addOnLoadedHandler) {
+        private void HandleIncompleteGoalForAddOn(IGoal goal, SingletonAddOnInfo singletonAddOnInfo,
+                                                  AddOnLoadedEventHandler addOnLoadedHandler) {
             if( addOnLoadedHandler != null ) {
                 singletonAddOnInfo.DeferLoadedEvent( addOnLoadedHandler );
             }
@@ -576,7 +575,7 @@ namespace PelviMex.Loader
                         // The deferred calls run on a pool thread while this method still holds
                         // the add-on info's lock, so they must not wait on work that needs that
                         // lock on this thread.
-                        if (useThreadPoolForInovkingDeferredOnGoalCompleteds) ThreadPool.QueueUserWorkItem(deferredInvocations);
+                        if (useThreadPoolForInvokingDeferredOnGoalCompleteds) ThreadPool.QueueUserWorkItem(deferredInvocations);
                         else deferredInvocations.Invoke(null);
                     }
                 }
@@ -725,8 +724,7 @@ namespace PelviMex.Loader
                 }
             }
             foreach (LogicalCategoryInfo localLogicalCategoryInfo in localLogicalCategoryInfos) {
-                LogicalCategoryInfo lci = localLogicalCategoryInfo;
-                lock (lci) {
+                lock (localLogicalCategoryInfo) {
                     // The handler is also stored on the category, so add-ons that join the
                     // category later get it deferred as well.
                     localLogicalCategoryInfo.AddAddOnLoadedHandler(addOnLoadedHandler);
@@ -961,36 +959,36 @@ namespace PelviMex.Loader
         /// mode. Otherwise the global event, the deferred observers, the handler and OnAfterLoaded
         /// run in that order.
         /// </summary>
-        private void ProcessSingletonObservationMode(SingletonAddOnInfo newSingeltonAddOnInfo,
+        private void ProcessSingletonObservationMode(SingletonAddOnInfo newSingletonAddOnInfo,
                                                      AddOnLoadedEventHandler addOnLoadedHandler) {
-            ISingleton singleton = newSingeltonAddOnInfo.Instance;
+            ISingleton singleton = newSingletonAddOnInfo.Instance;
             AssertLogThrow( singleton == null, "Addon Instance is unexpectedly null in ProcessSingletonObservationMode" );
 			
-            newSingeltonAddOnInfo.ObservationMode = singleton.ObservationMode;
+            newSingletonAddOnInfo.ObservationMode = singleton.ObservationMode;
 			
             // We block the viewcontainer from becoming visible when an addon is in observation mode.
-            if (newSingeltonAddOnInfo.ObservationMode) {
-                newSingeltonAddOnInfo.DeferLoadedEvent(addOnLoadedHandler);
+            if (newSingletonAddOnInfo.ObservationMode) {
+                newSingletonAddOnInfo.DeferLoadedEvent(addOnLoadedHandler);
                 return;
             }
             if( AddOnLoaded != null ) {
-                AddOnLoaded( newSingeltonAddOnInfo.InstanceExternal );
+                AddOnLoaded( newSingletonAddOnInfo.InstanceExternal );
             }
-            if( newSingeltonAddOnInfo.DeferredLoadingObservers != null ) {
-                List<AddOnLoadedEventHandler> deferredLoadingObservers = newSingeltonAddOnInfo.DeferredLoadingObservers;
+            if( newSingletonAddOnInfo.DeferredLoadingObservers != null ) {
+                List<AddOnLoadedEventHandler> deferredLoadingObservers = newSingletonAddOnInfo.DeferredLoadingObservers;
                 // The deferred list is cleared so a later trip through observation mode does not
                 // notify the same observers twice.
-                newSingeltonAddOnInfo.DeferredLoadingObservers = null; // be sure to remove the list for the next time in case of any observation mode switcheroo's.
+                newSingletonAddOnInfo.DeferredLoadingObservers = null; // be sure to remove the list for the next time in case of any observation mode switcheroo's.
 
                 foreach( AddOnLoadedEventHandler deferredLoadingObserver in deferredLoadingObservers ) {
-                    deferredLoadingObserver( newSingeltonAddOnInfo.InstanceExternal );
+                    deferredLoadingObserver( newSingletonAddOnInfo.InstanceExternal );
                 }
             }
             if( addOnLoadedHandler != null ) {
-                addOnLoadedHandler( newSingeltonAddOnInfo.InstanceExternal );
+                addOnLoadedHandler( newSingletonAddOnInfo.InstanceExternal );
             }
 
-            ProcessSingletonLoadingEventsTrigger<ISingleton>( newSingeltonAddOnInfo, "OnAfterLoaded", null );
+            ProcessSingletonLoadingEventsTrigger<ISingleton>( newSingletonAddOnInfo, "OnAfterLoaded", null );
         }
 
         private void ProcessSingletonLoadingEventsTrigger<I>(SingletonAddOnInfo singletonAddOnInfo,
@@ -1028,7 +1026,7 @@ namespace PelviMex.Loader
                 lock( addOnsDependentOnGoal ) {
                     foreach( IGoal incompleteDependedUponGoal in incompleteDependedUponGoals ) {
                         singletonAddOnInfo.IncompleteGoalsDependentOn.Add( incompleteDependedUponGoal );
-                        HandleIncomleteGoalForAddOn( incompleteDependedUponGoal, singletonAddOnInfo, null );
+                        HandleIncompleteGoalForAddOn( incompleteDependedUponGoal, singletonAddOnInfo, null );
                     }
                 }
                 return;

@@ -13,9 +13,9 @@ namespace PelviMex.Loader
         private static readonly ILog Log = Core.Instance.GetLogger(typeof(SoftwareTweakLoader));
         private FileSystemWatcher watcher;
 
-        private readonly Dictionary<string, PelviMex.ISoftwareTweak> _tweaks =
-            new Dictionary<string, PelviMex.ISoftwareTweak>();
-        public Dictionary<string, PelviMex.ISoftwareTweak> Tweaks
+        private readonly Dictionary<string, ISoftwareTweak> _tweaks =
+            new Dictionary<string, ISoftwareTweak>();
+        public Dictionary<string, ISoftwareTweak> Tweaks
         {
             get { return _tweaks; }
         }
@@ -35,26 +35,26 @@ namespace PelviMex.Loader
             }
         }
 
-        private void OnAssemblyLoaded(AssemblyLoader.AssemblyInfo assemblyInfo, string AssemblyPath)
+        private void OnAssemblyLoaded(AssemblyLoader.AssemblyInfo assemblyInfo, string assemblyPath)
         {
-            string assemblyPathFileName = Path.GetFileName(AssemblyPath);
+            string assemblyPathFileName = Path.GetFileName(assemblyPath);
             if (assemblyPathFileName == null)
             {
-                Log.Error("AssemblyPath filename is null: " + AssemblyPath);
+                Log.Error("AssemblyPath filename is null: " + assemblyPath);
                 return;
             }
 
-            if (!AssemblyLoader.AssemblyHasValidCertificate(AssemblyPath))
+            if (!AssemblyLoader.AssemblyHasValidCertificate(assemblyPath))
             {
-                Log.Error("Failed to load '" + AssemblyPath + "'.");
+                Log.Error("Failed to load '" + assemblyPath + "'.");
                 return;
             }
 
-            LoadedAssemblyVersions[assemblyPathFileName] = AssemblyName.GetAssemblyName(AssemblyPath).Version;
+            LoadedAssemblyVersions[assemblyPathFileName] = AssemblyName.GetAssemblyName(assemblyPath).Version;
 
             List<Type> tweaks = assemblyInfo.Assembly.GetExportedTypes()
                 .Where(t => !t.IsInterface && !t.IsAbstract)
-                .Where(t => typeof(PelviMex.ISoftwareTweak).IsAssignableFrom(t)).ToList();
+                .Where(t => typeof(ISoftwareTweak).IsAssignableFrom(t)).ToList();
             tweaks.ForEach(t =>
             {
                 ISoftwareTweak tweak = Activator.CreateInstance(t) as ISoftwareTweak;
@@ -121,8 +121,7 @@ namespace PelviMex.Loader
                         }
                     }
 
-                    IEnumerable<string> dlls = filesUpdated;
-                    AssemblyLoader.LoadAssembliesFromAssemblyLocationWithoutCaching(OnAssemblyLoaded, Location, dlls);
+                    AssemblyLoader.LoadAssembliesFromAssemblyLocationWithoutCaching(OnAssemblyLoaded, Location, filesUpdated);
                 }
             }
             catch (Exception ex)
