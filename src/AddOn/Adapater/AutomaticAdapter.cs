@@ -32,7 +32,7 @@ namespace PelviMex.AddOn.Adapater
 		/// </summary>
 		/// <param name="interfaceProvided">Typ interfejsu.</param>
 		/// <param name="adapterType">Typ adaptera.</param>
-		internal static void AddAdapater(Type interfaceProvided, Type adapterType)
+		internal static void AddAdapter(Type interfaceProvided, Type adapterType)
 		{
 			// The lookup wants a constructor taking exactly one ISingleton, public or not, because
 			// the adapters keep theirs protected.

@@ -12,8 +12,8 @@ namespace PelviMex.AddOn.Adapater
 		{
 			// Registration sits in the static constructor, so it runs once per domain, before the
 			// first SingletonAutomaticAdapter exists.
-			AutomaticAdapter.AddAdapater(typeof(IProcessUniqueIdentification), typeof(SingletonAdapterToIProcessUniqueIdentification));
-			AutomaticAdapter.AddAdapater(typeof(IContextUniqueIdentification), typeof(SingletonAdapterToIContextUniqueIdentification));
+			AutomaticAdapter.AddAdapter(typeof(IProcessUniqueIdentification), typeof(SingletonAdapterToIProcessUniqueIdentification));
+			AutomaticAdapter.AddAdapter(typeof(IContextUniqueIdentification), typeof(SingletonAdapterToIContextUniqueIdentification));
 		}
 
 		/// <summary>
