@@ -67,18 +67,18 @@ namespace PelviMex.AddOn.Adapater
 			// An object that already implements the interface is handed back directly and nothing
 			// is cached.
 			if (adapted is T) return adapted as T;
-			Type requesetedType = typeof(T);
+			Type requestedType = typeof(T);
 			Object result;
 			// The cache keeps one adapter per requested type for each wrapped object, so repeated
 			// requests get the same instance.
-			if (adapters.TryGetValue(requesetedType, out result)) return result as T;
+			if (adapters.TryGetValue(requestedType, out result)) return result as T;
 			ConstructorInfo constructorInfo;
-			if (knownAdapterConstructors.TryGetValue(requesetedType, out constructorInfo))
+			if (knownAdapterConstructors.TryGetValue(requestedType, out constructorInfo))
 			{
 				// The wrapped object is passed as the ISingleton argument; a type with no matching
 				// constructor, stored as null, would fail here.
 				result = constructorInfo.Invoke(new Object [] { adapted });
-				adapters.Add(requesetedType, result);
+				adapters.Add(requestedType, result);
 				return result as T;
 			}
 			// An unregistered interface yields null rather than an exception.
