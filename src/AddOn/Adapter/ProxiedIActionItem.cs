@@ -178,10 +178,8 @@ namespace PelviMex.AddOn.Adapter {
 			/// Determines if a checkup item was ignored by the user.
 			/// </summary>
 			public bool IsIgnored {
-				// Casts rather than using the typed property, so an implementation without the
-				// ignore interface throws here.
-				get { return ((IIgnoreable)Implementation).IsIgnored; }
-				set { ((IIgnoreable)Implementation).IsIgnored = value; }
+				get { return Implementation.IsIgnored; }
+				set { Implementation.IsIgnored = value; }
 			} // IsIgnored
 
 			public event IsIgnoredChangedEventHandler IsIgnoredChanged;
