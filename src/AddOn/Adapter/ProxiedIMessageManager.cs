@@ -71,8 +71,7 @@ namespace PelviMex.AddOn.Adapter {
 		/// A non type provider gives null here and the call throws a NullReferenceException.
 		/// </summary>
 		void IProxy.UpdateImplementation(object implementation) {
-			var imp = (implementation as ITypeProvider);
-			UpdateImplementation(imp.ProvideType<IMessageManager>());
+			UpdateImplementation((implementation as ITypeProvider).ProvideType<IMessageManager>());
 		}
 
 		public event Action<IEnumerable<IMessageWrapper>> VisibleMessagesAdded;
