@@ -9,7 +9,7 @@ namespace PelviMex.AddOn.Adapter {
 	internal class ProxiedIMutableContent : ProxiedInterface<IMutableContent>, IMutableContent, IProxy {
 
 		internal void SubscribeContentChanged(IMutableContent implementation) {
-			implementation.ContentChanged += new Action(CheckIfContentChanged);
+			implementation.ContentChanged += CheckIfContentChanged;
 		} // SubscribeContentChanged()
 
 		private void CheckIfContentChanged() {
