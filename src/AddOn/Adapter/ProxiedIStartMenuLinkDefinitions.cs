@@ -12,7 +12,7 @@ namespace PelviMex.AddOn.Adapter {
 		#region IStartMenuLinkDefinitions
 
 			public IEnumerable<IStartMenuLinkDefinition> StartMenuLinkDefinitions() {
-				return this .Implementation.StartMenuLinkDefinitions();
+				return Implementation.StartMenuLinkDefinitions();
 			}
 
 		#endregion
