@@ -7,7 +7,7 @@ namespace PelviMex.AddOn
         /// <summary>
         /// addOnId must not be null. Only its Name is kept, read once here.
         /// </summary>
-        public TrackingData(PelviMex.IContextUniqueIdentification addOnId, String data)
+        public TrackingData(IContextUniqueIdentification addOnId, String data)
         {
             this.Data = data;
             this.Id = addOnId.Name;

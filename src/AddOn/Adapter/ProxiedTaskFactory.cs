@@ -5,7 +5,7 @@ namespace PelviMex.AddOn.Adapter {
 	/// <summary>
 	/// Forwards bug check names and task creation to the current implementation.
 	/// </summary>
-	internal class ProxiedTaskFactory : ProxiedInterface<PelviMex.SystemInformation.ITaskFactory>, PelviMex.SystemInformation.ITaskFactory {
+	internal class ProxiedTaskFactory : ProxiedInterface<ITaskFactory>, ITaskFactory {
 		
 		#region Constructor
 
