@@ -35,7 +35,7 @@ namespace PelviMex
 
 		private IDataRedistributor dataRedistributor;
 
-		private PelviMex.Data.XmlCollectionNotifier testFailureNotifier;
+		private XmlCollectionNotifier testFailureNotifier;
 		private IScriptLogAppender _scriptLogAppender;
 		private ISoftwareTweakLoader _softwareTweakLoader;
 		private IUtilityProvider _utilityProvider;
@@ -86,7 +86,7 @@ namespace PelviMex
 				var piName = propertyInfoAndToDo.Key.Name;
 				// Properties are found by name on the concrete type; a missing public instance
 				// property gives null and SetValue then throws.
-				var property = type.GetProperty(piName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.FlattenHierarchy | System.Reflection.BindingFlags.Instance);
+				var property = type.GetProperty(piName, BindingFlags.Public | BindingFlags.FlattenHierarchy | BindingFlags.Instance);
 				var val = propertyInfoAndToDo.Value;
 
 				// A constructor entry means "create a fresh instance"; any other value is assigned
@@ -104,7 +104,7 @@ namespace PelviMex
 				// Every goal type must expose a public static InitializeInstance taking its
 				// initializer value.
 				var method = goalTypeAndGoalInitializer.Key.GetMethod("InitializeInstance", 
-					System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.FlattenHierarchy | System.Reflection.BindingFlags.Static);
+					BindingFlags.Public | BindingFlags.FlattenHierarchy | BindingFlags.Static);
 
 			    var goal = method.Invoke(null, new object[] {goalTypeAndGoalInitializer.Value}) as IGoal;
 
