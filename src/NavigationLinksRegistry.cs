@@ -51,13 +51,13 @@ namespace PelviMex
 		}
 		void INavigationLinksRegistry.ExecuteOrSubscribeToAddition(IProcessUniqueIdentification addOnId, IViewNavigationLinksLocationType viewNavigationLinksLocationType, ViewNavigationLinksDelegate onAdded)
 		{
-			IViewNavigationLinks findByTypeAndAddonId;
+			IViewNavigationLinks links;
 			// Lookup and subscription share the observers lock with RunAdditionObservers, so an
 			// Add cannot slip between them and leave an observer that never runs.
 			lock (additionObservers) {
-				findByTypeAndAddonId = ((INavigationLinksRegistry)this).FindByTypeAndAddonId(
+				links = ((INavigationLinksRegistry)this).FindByTypeAndAddonId(
 					addOnId, viewNavigationLinksLocationType);
-				if (findByTypeAndAddonId == null) {
+				if (links == null) {
 					if(!additionObservers.ContainsKey(addOnId.Id)) {
 						additionObservers.Add(addOnId.Id, new Dictionary<IViewNavigationLinksLocationType, List<ViewNavigationLinksDelegate>>());
 					}
@@ -69,7 +69,7 @@ namespace PelviMex
 				}
 			}
 			// Already present: the callback runs at once on the caller's thread, outside the lock.
-			onAdded(findByTypeAndAddonId);
+			onAdded(links);
 		}
 
 		private void RunAdditionObservers(string id, IViewNavigationLinks viewNavigationLinks)
