@@ -86,18 +86,18 @@ namespace PelviMex
 						return null;
 					}
 
-					object i;
+					object adapter;
 					// A provider is asked for T itself, and that result is what gets wrapped; if
 					// it cannot supply T, null is returned.
 					if (adapted is ITypeProvider) {
 						T instance = (adapted as ITypeProvider).ProvideType<T>();
 						if (instance != null) {
-							i = cait.ConstructorInfo.Invoke(new object[] { instance });
+							adapter = cait.ConstructorInfo.Invoke(new object[] { instance });
 						} else {
 							return null;
 						}
 					} else {
-						i = cait.ConstructorInfo.Invoke(new object[] { adapted });
+						adapter = cait.ConstructorInfo.Invoke(new object[] { adapted });
 					}
 
 					//(re)get tp
@@ -110,9 +110,9 @@ namespace PelviMex
 					// IProcessUniqueIdentification and IContextUniqueIdentification share one
 					// object.
 					foreach (var t in cait.Types) {
-						adapters.Add(t, i);
+						adapters.Add(t, adapter);
 					}
-					tp = i;
+					tp = adapter;
 
 					return tp as T;
 				}
