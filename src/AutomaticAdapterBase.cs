@@ -112,9 +112,8 @@ namespace PelviMex
 					foreach (var t in cait.Types) {
 						adapters.Add(t, adapter);
 					}
-					tp = adapter;
 
-					return tp as T;
+					return adapter as T;
 				}
 			} catch (NullReferenceException e) {
 				Log.Warn("Null exception caught where none should be: " + e);

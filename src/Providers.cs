@@ -39,8 +39,7 @@ namespace PelviMex
 				return provider;
 			}
 			// May return null when no add-on has this id.
-			var addOn = AddOnLoader.Instance.GetLoadedAddOnById(id);
-			return addOn;
+			return AddOnLoader.Instance.GetLoadedAddOnById(id);
 		}
 	}
 }
