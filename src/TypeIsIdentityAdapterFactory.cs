@@ -24,7 +24,7 @@ namespace PelviMex
 	{
 		private static readonly Dictionary<object, ITypeProvider> adaptersByObj = new Dictionary<object, ITypeProvider>();
 
-		private static ITypeProvider _GetAdapter(object obj)
+		private static ITypeProvider GetOrCreateAdapter(object obj)
 		{
 			ITypeProvider adapter;
 			lock (adaptersByObj) {
@@ -45,7 +45,7 @@ namespace PelviMex
 				return toAdapt as ITypeProvider;
 			}
 			if (toAdapt is ITypeIsIdentity || toAdapt is Type) {
-				return _GetAdapter(toAdapt);
+				return GetOrCreateAdapter(toAdapt);
 			} else {
 				throw new NotImplementedException("Object is not a Type or an instance of ITypeIsIdentity.");
 			}
@@ -55,11 +55,11 @@ namespace PelviMex
 		/// </summary>
 		public static ITypeProvider GetAdapter(ITypeIsIdentity toAdapt)
 		{
-			return _GetAdapter(toAdapt);
+			return GetOrCreateAdapter(toAdapt);
 		}
 		public static ITypeProvider GetAdapter(Type toAdapt)
 		{
-			return _GetAdapter(toAdapt);
+			return GetOrCreateAdapter(toAdapt);
 		}
 	}
 }
