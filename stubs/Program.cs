@@ -81,7 +81,7 @@ namespace meldanix
 			Step("loading add-on metadata");
 			loader.SetAddOnProcessUniqueIdentitiesToSkipLoading(AppSetting.GetSetting("skip.addons")
 				.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries)
-				.Select(id => (IProcessUniqueIdentification) new StringToIProcessUniqueIdentification(id.Trim())));
+				.Select(id => new StringToIProcessUniqueIdentification(id.Trim())));
 			loader.BeginLoadingMetadataFromAssemblies();
 
 			Step("loading add-ons");
