@@ -86,18 +86,18 @@ namespace PelviMex
 						return null;
 					}
 
-					object i;
+					object adapter;
 					// A provider is asked for T itself, and that result is what gets wrapped; if
 					// it cannot supply T, null is returned.
 					if (adapted is ITypeProvider) {
 						T instance = (adapted as ITypeProvider).ProvideType<T>();
 						if (instance != null) {
-							i = cait.ConstructorInfo.Invoke(new object[] { instance });
+							adapter = cait.ConstructorInfo.Invoke(new object[] { instance });
 						} else {
 							return null;
 						}
 					} else {
-						i = cait.ConstructorInfo.Invoke(new object[] { adapted });
+						adapter = cait.ConstructorInfo.Invoke(new object[] { adapted });
 					}
 
 					//(re)get tp
@@ -110,11 +110,10 @@ namespace PelviMex
 					// IProcessUniqueIdentification and IContextUniqueIdentification share one
 					// object.
 					foreach (var t in cait.Types) {
-						adapters.Add(t, i);
+						adapters.Add(t, adapter);
 					}
-					tp = i;
 
-					return tp as T;
+					return adapter as T;
 				}
 			} catch (NullReferenceException e) {
 				Log.Warn("Null exception caught where none should be: " + e);
