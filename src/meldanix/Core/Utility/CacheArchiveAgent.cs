@@ -139,11 +139,11 @@ namespace meldanix.Core.Utility
             try
             {
                 //Create the folder.
-                var msTimeStamp = (long) (DateTime.UtcNow - UnixEpoch).TotalSeconds;
-                var msTimeStampAsString = msTimeStamp.ToString(System.Globalization.NumberFormatInfo.InvariantInfo);
+                var timeStamp = (long) (DateTime.UtcNow - UnixEpoch).TotalSeconds;
+                var timeStampAsString = timeStamp.ToString(System.Globalization.NumberFormatInfo.InvariantInfo);
                 // Two backups in the same second get the same folder; the second then fails per
                 // file on File.Copy because targets exist, and those errors are only logged.
-                _currentBackupDirectory = _archiveDirectory.CreateSubdirectory( msTimeStampAsString);
+                _currentBackupDirectory = _archiveDirectory.CreateSubdirectory( timeStampAsString);
 
                 //If another backup is still in progress (which can occur
                 //if the user runs a script and then exits the application
@@ -171,7 +171,7 @@ namespace meldanix.Core.Utility
                         }
                     }
                 }
-                return msTimeStamp;
+                return timeStamp;
             }
             catch (IOException ioe)
             {
