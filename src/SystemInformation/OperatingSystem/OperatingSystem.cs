@@ -18,14 +18,14 @@ namespace PelviMex.SystemInformation.OperatingSystem
 
 			// The wrapper reads the event when fired, so subscribers added after construction are
 			// notified.
-			SI.PropertyUpdateDelegate realDiabledDevicesChanged = new SI.PropertyUpdateDelegate(delegate()
+			SI.PropertyUpdateDelegate realDisabledDevicesChanged = new SI.PropertyUpdateDelegate(delegate()
 			{
 				if ((null != DisabledDevicesChanged))
 				{
 					DisabledDevicesChanged();
 				}
 			});
-			DisabledDevicesUtility.RegisterForDisabledDeviceUpdates(realDiabledDevicesChanged);
+			DisabledDevicesUtility.RegisterForDisabledDeviceUpdates(realDisabledDevicesChanged);
 		}
 
 		#endregion
