@@ -15,8 +15,8 @@ namespace PelviMex.SystemInformation
         {
             // The comparison is lower-cased, so "Desktop" and "DESKTOP" both match on the chassis
             // type text.
-            var x = devices_.GetFirstProperty("Chassis", "ChassisType", false).ToLower();
-            return x.Contains("desktop");
+            var chassisType = devices_.GetFirstProperty("Chassis", "ChassisType", false).ToLower();
+            return chassisType.Contains("desktop");
         }
 
         #endregion
