@@ -69,11 +69,9 @@ namespace PelviMex.View
         {
             StringBuilder sb = new StringBuilder();
             DependencyObject obj = e.OriginalSource as DependencyObject;
-            int count = 0;
             while (obj != null)
             {
                 string dataPart = obj.GetValue(ClickDataProperty) as string;
-                string name = obj.GetValue(FrameworkElement.NameProperty) as string;
 
                 if (!String.IsNullOrEmpty(dataPart))
                 {
@@ -81,7 +79,6 @@ namespace PelviMex.View
                     sb.Append(dataPart + ":");
                 }
                 obj = GetParentObject(obj);
-                count++;
             }
             // Only the trailing separator is stripped; a click with no tagged ancestor still
             // submits an empty path.
