@@ -75,8 +75,7 @@ namespace PelviMex.View
 
                 if (!String.IsNullOrEmpty(dataPart))
                 {
-                    // The separator is hard-coded here and is not read from ClickDataSeparator.
-                    sb.Append(dataPart + ":");
+                    sb.Append(dataPart + ClickDataSeparator);
                 }
                 obj = GetParentObject(obj);
             }
