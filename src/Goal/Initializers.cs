@@ -24,7 +24,7 @@ namespace PelviMex.Goal
 		{
 			// Fires on every enumeration finish, but completes only when the state is Success, as
 			// IsAlreadyCompleted does.
-			MainController.Instance.EnumerationManager.OnEnumerationFinished += delegate (object a, EnumerationFinishedEventArgs b) {if (IsAlreadyCompleted) onComplete();};
+			MainController.Instance.EnumerationManager.OnEnumerationFinished += delegate (object sender, EnumerationFinishedEventArgs e) {if (IsAlreadyCompleted) onComplete();};
 		}
 
 		public bool IsAlreadyCompleted 
@@ -50,7 +50,7 @@ namespace PelviMex.Goal
 		{
 			// The subscription cannot be removed, so onComplete stays referenced for as long as
 			// the controller lives.
-			MainController.Instance.InitializationManager.OnApplicationInitialized += delegate (object a, EventArgs args) {onComplete();};
+			MainController.Instance.InitializationManager.OnApplicationInitialized += delegate (object sender, EventArgs e) {onComplete();};
 		}
 
 		public bool IsAlreadyCompleted 
@@ -95,7 +95,7 @@ namespace PelviMex.Goal
 	{
 		public void Subscribe (OnCompleteEventHandler onComplete)
 		{
-			MainController.Instance.InitializationManager.OnGUIInitialized += delegate (object a, EventArgs b) {onComplete();};
+			MainController.Instance.InitializationManager.OnGUIInitialized += delegate (object sender, EventArgs e) {onComplete();};
 		}
 
 		public bool IsAlreadyCompleted 
@@ -119,7 +119,7 @@ namespace PelviMex.Goal
 		{
 			// This event and its flag mark the moment just after the first frame was rendered, not
 			// the render itself.
-			MainController.Instance.InitializationManager.OnGUIFrameRenderedAMomentAgo += delegate (object a, EventArgs b) {onComplete();};
+			MainController.Instance.InitializationManager.OnGUIFrameRenderedAMomentAgo += delegate (object sender, EventArgs e) {onComplete();};
 		}
 
 		public bool IsAlreadyCompleted 
@@ -141,7 +141,7 @@ namespace PelviMex.Goal
 	{
 		public void Subscribe (OnCompleteEventHandler onComplete)
 		{
-			MainController.Instance.InitializationManager.OnGUIDisplayed += delegate (object a, EventArgs b) {onComplete();};
+			MainController.Instance.InitializationManager.OnGUIDisplayed += delegate (object sender, EventArgs e) {onComplete();};
 		}
 
 		public bool IsAlreadyCompleted 
@@ -165,7 +165,7 @@ namespace PelviMex.Goal
 		{
 			// Pre-enumeration comes before the full enumeration that
 			// SystemInformationGatheredInitializer waits for.
-			MainController.Instance.EnumerationManager.OnPreEnumerationFinished += delegate (object a, EventArgs b) {onComplete();};
+			MainController.Instance.EnumerationManager.OnPreEnumerationFinished += delegate (object sender, EventArgs e) {onComplete();};
 		}
 
 		public bool IsAlreadyCompleted 
@@ -190,7 +190,7 @@ namespace PelviMex.Goal
 		{
 			// Tracks when the realtime monitors start; that can happen separately from enumeration
 			// finishing.
-			MainController.Instance.EnumerationManager.OnRealTimeStarted += delegate (object a, EventArgs b) {onComplete();};
+			MainController.Instance.EnumerationManager.OnRealTimeStarted += delegate (object sender, EventArgs e) {onComplete();};
 		}
 
 		public bool IsAlreadyCompleted 
