@@ -69,19 +69,15 @@ namespace PelviMex.View
         {
             StringBuilder sb = new StringBuilder();
             DependencyObject obj = e.OriginalSource as DependencyObject;
-            int count = 0;
             while (obj != null)
             {
                 string dataPart = obj.GetValue(ClickDataProperty) as string;
-                string name = obj.GetValue(FrameworkElement.NameProperty) as string;
 
                 if (!String.IsNullOrEmpty(dataPart))
                 {
-                    // The separator is hard-coded here and is not read from ClickDataSeparator.
-                    sb.Append(dataPart + ":");
+                    sb.Append(dataPart + ClickDataSeparator);
                 }
                 obj = GetParentObject(obj);
-                count++;
             }
             // Only the trailing separator is stripped; a click with no tagged ancestor still
             // submits an empty path.
